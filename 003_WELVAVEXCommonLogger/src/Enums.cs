@@ -1,6 +1,6 @@
 namespace WELVAVEX.Common.Logger
 {
-    public static class Enums
+    namespace Enums
     {
         /// <summary>
         /// Exit codes, with Success as 0.
@@ -22,7 +22,12 @@ namespace WELVAVEX.Common.Logger
             Critical = 0,
             Warning = 1,
             Information = 2,
-            Verbose = 3
+            Verbose = 3,
+            Debug = Verbose,
+            Info = Information,
+            Error = Critical,
+            Fatal = Critical,
+            Exception = Critical
         }
 
         /// <summary>
@@ -32,7 +37,13 @@ namespace WELVAVEX.Common.Logger
         {
             Screen = 0,
             File = 1,
-            Both = 2
+            Both = 2,
+            UI = Screen,
+            Console = Screen,
+            RawData = File,
+            Logger = File,
+            Everything = Both,
+            All = Both
         }
         
     }

@@ -1,6 +1,6 @@
 using System;
 using System.Xml.Serialization;
-using static WELVAVEX.Common.Logger.Enums;
+using WELVAVEX.Common.Logger.Enums;
 
 namespace WELVAVEX.Common.Logger 
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Xml.Serialization;
-using static WELVAVEX.Common.Logger.Enums;
+using WELVAVEX.Common.Logger.Enums;
 
 namespace WELVAVEX.Common.Logger 
 {
