@@ -3,7 +3,6 @@ using System.IO;
 using System.IO.Pipes;
 using WELVAVEX.Common.Logger;
 using WELVAVEX.Common.Logger.Enums;
-using WELVAVEX.Common.Logger.Serilog;
 
 using MessageLevel = WELVAVEX.Common.Logger.Enums.MessageLevel;
 
@@ -24,7 +23,7 @@ namespace NamedPipesHelper
         public NamedPipeClient(string pipeName)
         {
             this.pipeName = pipeName;
-            logger = Serilogger.Instance;
+            logger = BasicLogger.Instance;
             pipeClient = new NamedPipeClientStream(
                 serverName: ".",
                 pipeName: pipeName,

@@ -5,7 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using WELVAVEX.Common.Logger;
 using WELVAVEX.Common.Logger.Enums;
-using WELVAVEX.Common.Logger.Serilog;
 
 using MessageLevel = WELVAVEX.Common.Logger.Enums.MessageLevel;
 
@@ -20,7 +19,7 @@ namespace NamedPipesHelper
         public NamedPipeServer(CancellationTokenSource cts)
         { 
             CancellationTokenSource = cts;
-            logger = Serilogger.Instance;
+            logger = BasicLogger.Instance;
         }
 
         public CancellationTokenSource CancellationTokenSource { get; private set; }
