@@ -97,9 +97,11 @@ namespace NamedPipesHelper
                 if (disposing)
                 {
                     // Closing the reader and writer also closes the pipe under them, so the call
-                    // after them has nothing left to do.
+                    // after them has nothing left to do. The writer flushes as it closes, which a
+                    // closed or unconnected pipe refuses, so it goes first and only while connected.
+                    if (pipeClient.IsConnected)
+                        streamWriter.Close();
                     streamReader.Close();
-                    streamWriter.Close();
                     pipeClient.Close();
                 }
 
