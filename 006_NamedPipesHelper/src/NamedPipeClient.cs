@@ -3,7 +3,6 @@ using System.IO;
 using System.IO.Pipes;
 using WELVAVEX.Common.Logger;
 using WELVAVEX.Common.Logger.Enums;
-using WELVAVEX.Common.Logger.Serilog;
 
 using MessageLevel = WELVAVEX.Common.Logger.Enums.MessageLevel;
 
@@ -24,7 +23,7 @@ namespace NamedPipesHelper
         public NamedPipeClient(string pipeName)
         {
             this.pipeName = pipeName;
-            logger = Serilogger.Instance;
+            logger = BasicLogger.Instance;
             pipeClient = new NamedPipeClientStream(
                 serverName: ".",
                 pipeName: pipeName,
@@ -98,9 +97,11 @@ namespace NamedPipesHelper
                 if (disposing)
                 {
                     // Closing the reader and writer also closes the pipe under them, so the call
-                    // after them has nothing left to do.
+                    // after them has nothing left to do. The writer flushes as it closes, which a
+                    // closed or unconnected pipe refuses, so it goes first and only while connected.
+                    if (pipeClient.IsConnected)
+                        streamWriter.Close();
                     streamReader.Close();
-                    streamWriter.Close();
                     pipeClient.Close();
                 }
 
