@@ -16,8 +16,9 @@ namespace ScanWinExamples
                 case "secureapp": return SecureAppVerb(rest);
                 case "pit": return PitVerb(rest);
                 case "logger": return LoggerVerb(rest);
+                case "audit": return AuditVerb(rest);
                 default:
-                    Console.Error.WriteLine("usage: ScanWinExamples secureapp [product] | pit <file> | logger <folder> <message>...");
+                    Console.Error.WriteLine("usage: ScanWinExamples secureapp [product] | pit <file> | logger <folder> <message>... | audit <folder>");
                     return 2;
             }
         }
