@@ -59,8 +59,9 @@ namespace WELVAVEX.Common.Xml.Writers
 				}
 			}
 		
-			// Case is ignored here, so "PC1" followed by "pc1" stays in one Computer element.
-			if (!string.Equals(exeRec.ComputerName, PrevComputer, StringComparison.OrdinalIgnoreCase))
+			// Case is ignored here, so "PC1" followed by "pc1" stays in one Computer element. After a
+			// BU change a new Computer is always opened, since the old one was ended with its OU.
+			if (!string.Equals(exeRec.ComputerName, PrevComputer, StringComparison.OrdinalIgnoreCase) | splitted)
 			{
 				// This check detects the first time there's a write <-- fixes bug 30418
 				if (splitted == false)

@@ -70,7 +70,8 @@ namespace WELVAVEX.Common.Xml.Writers
 		
 			// Case-insensitive match. The "@prevComputer" sentinel marks the very first Computer,
 			// which has nothing before it to close.
-			if (!string.Equals(mdRec.DeviceName, PrevComputer, StringComparison.OrdinalIgnoreCase))
+			// After a BU change a new Computer is always opened, since the old one was ended with its OU.
+			if (!string.Equals(mdRec.DeviceName, PrevComputer, StringComparison.OrdinalIgnoreCase) | splitted)
 			{	
 				// This check detects the first time there's a write <-- fixes bug 30418
 				if (PrevComputer == "@prevComputer")
