@@ -16,15 +16,10 @@ namespace ScanWinExamples
                 case "secureapp": return SecureAppVerb(rest);
                 case "pit": return PitVerb(rest);
                 case "logger": return LoggerVerb(rest);
-<<<<<<< HEAD
                 case "pipes": return PipesVerb(rest);
-                default:
-                    Console.Error.WriteLine("usage: ScanWinExamples secureapp [product] | pit <file> | logger <folder> <message>... | pipes");
-=======
                 case "audit": return AuditVerb(rest);
                 default:
-                    Console.Error.WriteLine("usage: ScanWinExamples secureapp [product] | pit <file> | logger <folder> <message>... | audit <folder>");
->>>>>>> issue3
+                    Console.Error.WriteLine("usage: ScanWinExamples secureapp [product] | pit <file> | logger <folder> <message>... | pipes | audit <folder>");
                     return 2;
             }
         }
