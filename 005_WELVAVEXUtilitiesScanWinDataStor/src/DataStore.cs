@@ -1,6 +1,5 @@
 using WELVAVEX.Common.Logger;
 using WELVAVEX.Common.Logger.Enums;
-using WELVAVEX.Common.Logger.Serilog;
 using WELVAVEX.Common.Utilities.Helpers;
 using WELVAVEX.Utilities.ScanWin.Common.Model;
 using System;
@@ -144,7 +143,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
         private DataStore()
         {
             this._options = Options.Instance;
-            this._logger = Serilogger.Instance;
+            this._logger = BasicLogger.Instance;
 
             this.LoadDataStore();
 

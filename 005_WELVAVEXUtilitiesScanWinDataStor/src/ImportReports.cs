@@ -122,6 +122,14 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
         public string Bundle_Code { get; set; }
         [Description("Device_ID_1")] 
         public string Device_ID_1 { get; set; }
+        [Description("Last_Count_Date")]
+        public DateTime? Last_Count_Date { get; set; }
+        [Description("SolidWorks_Install_Status")]
+        public string SolidWorks_Install_Status { get; set; }
+        [Description("Current_Query_Date")]
+        public DateTime? Current_Query_Date { get; set; }
+        [Description("Assigned_To")]
+        public string Assigned_To { get; set; }
     }
 
     /// <summary>

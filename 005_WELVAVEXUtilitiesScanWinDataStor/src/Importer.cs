@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using WELVAVEX.Common.Logger;
 using WELVAVEX.Common.Logger.Enums;
-using WELVAVEX.Common.Logger.Serilog;
 using WELVAVEX.Common.Utilities.Helpers;
 using WELVAVEX.Utilities.ScanWin.Common.Model;
 
@@ -20,7 +19,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
         /// </summary>
         public Importer()
         {
-            _logger = Serilogger.Instance;
+            _logger = BasicLogger.Instance;
             _dataStore = DataStore.Instance;
         }
 

@@ -163,7 +163,7 @@ public partial class Reports : IReports
 		allItems.Add(lastUsed);
 		}
 
-		DateTime? lastAdUpdate = _computers.Where(c => c.IsActiveDirectoryObject).Max(c => c.ActiveDirectory.LastUpdated);
+		DateTime? lastAdUpdate = _computers.Where(c => c.IsActiveDirectoryObject).Max(c => c.ActiveDirectory.QueryDate);
 		if (lastAdUpdate.HasValue)
 		{
 		AutodeskScoutItem item = new AutodeskScoutItem()

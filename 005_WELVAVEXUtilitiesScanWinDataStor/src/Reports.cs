@@ -1,6 +1,5 @@
 using WELVAVEX.Common.Logger;
 using WELVAVEX.Common.Logger.Enums;
-using WELVAVEX.Common.Logger.Serilog;
 using WELVAVEX.Common.Utilities.Helpers.ExcelHelper;
 using WELVAVEX.Common.Utilities.Helpers;
 using WELVAVEX.Utilities.ScanWin.Common;
@@ -12,7 +11,7 @@ using System.Linq;
 
 namespace WELVAVEX.Utilities.ScanWin.Data_Store
 {
-    public class Reports : IReports
+    public partial class Reports : IReports
     {
         private readonly IDataStore _datastore;
         private readonly ILogger _logger;
@@ -21,7 +20,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
 
         public Reports()
         {
-            _logger = Serilogger.Instance;
+            _logger = BasicLogger.Instance;
             _options = WELVAVEX.Utilities.ScanWin.Common.Model.Options.Instance;
             _datastore = DataStore.Instance;
         }
