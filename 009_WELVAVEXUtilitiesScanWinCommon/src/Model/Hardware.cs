@@ -85,7 +85,6 @@ namespace WELVAVEX.Utilities.ScanWin.Common.Model
         public DateTime? LastLogonDate { get; set; }
         public string Location { get; set; }
         public DateTime? QueryDate { get; set; }
-        public DateTime? LastUpdated { get; set; }
     }
 
     public class VirtualMachine
