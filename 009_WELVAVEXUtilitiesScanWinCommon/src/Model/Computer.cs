@@ -136,17 +136,38 @@ namespace WELVAVEX.Utilities.ScanWin.Common.Model
             get { return ExchangeInstance != null && !string.IsNullOrEmpty(ExchangeInstance.Edition); }
         }
 
-        [XmlIgnore] public bool HasSqlInstance { get { return SqlInstances.Any(); } }
-        [XmlIgnore] public bool HasSoftwareInstall { get { return SoftwareInstalls.Any(); } }
-        [XmlIgnore] public bool HasSerialNumbers { get { return SerialNumbers.Any(); } }
-        [XmlIgnore] public bool HasSoftwareLogs { get { return SoftwareLogs.Any(); } }
-        [XmlIgnore] public bool HasAntiVirusProducts { get { return AntiVirusProducts.Any(); } }
-        [XmlIgnore] public bool HasEnvironmentVariables { get { return EnvironmentVariables.Any(); } }
-        [XmlIgnore] public bool HasRunningProcesses { get { return RunningProcesses.Any(); } }
-        [XmlIgnore] public bool HasSoftwareLastUsed { get { return SoftwareLastUsed.Any(); } }
-        [XmlIgnore] public bool HasErrors { get { return Errors.Any(); } }
-        [XmlIgnore] public bool HasFiles { get { return Files.Any(); } }
-        [XmlIgnore] public bool HasRegistryKeys { get { return RegistryKeys.Any(); } }
+        [XmlIgnore]
+        public bool HasSqlInstance => SqlInstances.Any();
+
+        [XmlIgnore]
+        public bool HasSoftwareInstall => SoftwareInstalls.Any();
+
+        [XmlIgnore]
+        public bool HasSerialNumbers => SerialNumbers.Any();
+
+        [XmlIgnore]
+        public bool HasSoftwareLogs => SoftwareLogs.Any();
+
+        [XmlIgnore]
+        public bool HasAntiVirusProducts => AntiVirusProducts.Any();
+
+        [XmlIgnore]
+        public bool HasEnvironmentVariables => EnvironmentVariables.Any();
+
+        [XmlIgnore]
+        public bool HasRunningProcesses => RunningProcesses.Any();
+
+        [XmlIgnore]
+        public bool HasSoftwareLastUsed => SoftwareLastUsed.Any();
+
+        [XmlIgnore]
+        public bool HasErrors => Errors.Any();
+
+        [XmlIgnore]
+        public bool HasFiles => Files.Any();
+
+        [XmlIgnore]
+        public bool HasRegistryKeys => RegistryKeys.Any();
 
         #endregion
     }
