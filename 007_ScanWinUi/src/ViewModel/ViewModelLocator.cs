@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Windows;
-using Net451.Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection;
 using ScanWinUi.Components.TaskScheduler;
 using ScanWinUi.Design;
 using ScanWinUi.Helpers;

@@ -106,7 +106,9 @@ namespace ScanWinUi.Components.TaskScheduler
 
             // Duplicates, judged by ScanConfig.Equals, are skipped before subscribing, so each
             // listed config holds exactly one handler. A reload after Cancel therefore does not
-            // add configs that equal ones already listed.
+            // add configs that equal ones already listed. Committing here gives Cancel's ResetState
+            // the state the config was listed in.
+            scanConfig.CommitState();
             scanConfig.PropertyChanged += this.OnScanConfigOnPropertyChanged;
             this._scheduledScans.Add(scanConfig);
         }
