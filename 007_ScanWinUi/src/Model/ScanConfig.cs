@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.IO;
-using System.Net;
 using System.Runtime.CompilerServices;
 using System.Xml.Serialization;
 using WELVAVEX.Common.Utilities.Helpers;
@@ -138,38 +137,10 @@ namespace ScanWinUi.Model
         }
 
         /// <summary>
-        /// "Windows Integrated", else the user name; a user name with no password holds encrypted
-        /// credentials (see ScanWinRunner), whose user part is shown.
+        /// "Windows Integrated", else the user name.
         /// </summary>
         [XmlIgnore]
-        public string ScanAuthenticationDisplayValue
-        {
-            get
-            {
-                if (IsWindowsIntegrated)
-                {
-                    return "Windows Integrated";
-                }
-
-                if (!string.IsNullOrEmpty(UserName) && string.IsNullOrEmpty(Password))
-                {
-                    try
-                    {
-                        NetworkCredential credentials = EncryptionHelper.DecryptCredentials(UserName);
-                        if (credentials != null && !string.IsNullOrEmpty(credentials.UserName))
-                        {
-                            return credentials.UserName;
-                        }
-                    }
-                    catch
-                    {
-                        // Not encrypted credentials: show the name as typed
-                    }
-                }
-
-                return UserName;
-            }
-        }
+        public string ScanAuthenticationDisplayValue => IsWindowsIntegrated ? "Windows Integrated" : UserName;
 
         #endregion
 
