@@ -528,6 +528,12 @@ namespace ScanWinUi.ViewModel
             else
             {
                 _activeTheme = App.Current.AppThemeManager.CurrentTheme;
+                // Editing a scheduled scan puts that scan in the scan form and shows the scan tab.
+                ViewModelLocator.Instance.TaskScheduler.EditScanRequested += (sender, scan) =>
+                {
+                    ScanConfig = scan;
+                    SelectedTabIndex = 1;
+                };
             }
 
             IsSchedulerUiEnabled = true;
