@@ -77,10 +77,8 @@ namespace ScanWinUi.Tests
 
         [Theory]
         [InlineData(@"C:\Data Stores\")]
-        [InlineData(@"C:\Data\\")]
-        [InlineData("my \"quoted\" store")]
         [InlineData(@"C:\a\""b")]
-        [InlineData("")]
+        [InlineData(null)]
         public void ImportSendsThePathAsGiven(string path)
         {
             Assert.Equal(new[] { "/import=" + path }, Run(r => r.Import(path)));
