@@ -263,11 +263,12 @@ namespace ScanWinUi.Model
         }
 
         /// <summary>
-        /// Built from the discovery method and its target only, so equal configs hash alike.
+        /// Built from the discovery method only, so equal configs hash alike (a config with no
+        /// discovery flag shows its domain, which Equals does not compare).
         /// </summary>
         public override int GetHashCode()
         {
-            return HashCode.Combine(DiscoveryMethod, ScanDisplayValue);
+            return DiscoveryMethod.GetHashCode();
         }
 
         #endregion
