@@ -18,8 +18,9 @@ namespace ScanWinExamples
                 case "logger": return LoggerVerb(rest);
                 case "pipes": return PipesVerb(rest);
                 case "audit": return AuditVerb(rest);
+                case "datastore": return DataStoreVerb(rest);
                 default:
-                    Console.Error.WriteLine("usage: ScanWinExamples secureapp [product] | pit <file> | logger <folder> <message>... | pipes | audit <folder>");
+                    Console.Error.WriteLine("usage: ScanWinExamples secureapp [product] | pit <file> | logger <folder> <message>... | pipes | audit <folder> | datastore <store folder> import <folder> | export <base name> | files <folder>");
                     return 2;
             }
         }
