@@ -146,8 +146,6 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
             this._logger = BasicLogger.Instance;
 
             this.LoadDataStore();
-
-            this._datastoreChanged = false;
         }
 
 
