@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using WELVAVEX.Common.Logger;
 using WELVAVEX.Utilities.ScanWin.Common.Model;
 using WELVAVEX.Utilities.ScanWin.Data_Store;
@@ -21,6 +22,7 @@ namespace ScanWinExamples
             }
             var logger = BasicLogger.Instance;
             logger.ScreenMessages += (s, e) => Console.WriteLine($"screen: {e.Level} {e.Source}: {e.Message}");
+            Directory.CreateDirectory(args[0]);
             Options.Instance.AppSetting_DataStorePath = args[0];
             var dataStore = DataStore.Instance;
             switch (args[1])
