@@ -11,8 +11,9 @@ namespace ScanWin.Tests
 {
     public class LoggerTests
     {
+        // GetAsText reads the store under the logger's lock, while other tests log beside this one.
         private static bool Recorded(string text) =>
-            MessagesAndStatistics.Instance.messages.ToList().Any(m => m.MessageText == text);
+            BasicLogger.Instance.GetAsText().Contains(" : " + text + Environment.NewLine);
 
         [Fact]
         public void RoutesFileScreenAndBoth()
