@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using ScanWin.Tests;
 using ScanWinUi.Model;
 using WELVAVEX.Common.Utilities.Helpers;
 using WELVAVEX.Utilities.ScanWin.Common.Model;

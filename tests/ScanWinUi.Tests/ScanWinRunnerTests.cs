@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using ScanWin.Tests;
 using ScanWinUi.Model;
 using WELVAVEX.Common.Utilities.Helpers;
 using Xunit;

@@ -1,47 +1,31 @@
 using System;
 using System.ComponentModel;
-using System.Windows.Input;
 
 namespace ScanWinUi.ViewModel
 {
    /// <summary>
    /// RelayCommand whose execute and can-execute take the command parameter as a T.
    /// </summary>
-   public class RelayCommand<T> : ICommand
+   public class RelayCommand<T> : RelayCommand
    {
-      private event EventHandler CanExecuteChangedInternal;
-
       public RelayCommand(Action<T> execute)
          : this(execute, DefaultCanExecute)
       {
       }
 
       public RelayCommand(Action<T> execute, Predicate<T> canExecute)
+         : base(parameter => execute(Cast(parameter)), parameter => canExecute(Cast(parameter)))
       {
-         this.execute = execute ?? throw new ArgumentNullException("execute");
-         this.canExecute = canExecute ?? throw new ArgumentNullException("canExecute");
-      }
-
-      public event EventHandler CanExecuteChanged
-      {
-         add
+         if (execute == null)
          {
-            CommandManager.RequerySuggested += value;
-            CanExecuteChangedInternal += value;
+            throw new ArgumentNullException("execute");
          }
 
-         remove
+         if (canExecute == null)
          {
-            CommandManager.RequerySuggested -= value;
-            CanExecuteChangedInternal -= value;
+            throw new ArgumentNullException("canExecute");
          }
       }
-
-      public bool CanExecute(object parameter) => canExecute != null && canExecute(Cast(parameter));
-
-      public void Execute(object parameter) => execute(Cast(parameter));
-
-      public void OnCanExecuteChanged() => CanExecuteChangedInternal?.Invoke(this, EventArgs.Empty);
 
       /// <summary>
       /// A T is passed as it is and null as default(T); anything else, such as the text of an
@@ -63,8 +47,5 @@ namespace ScanWinUi.ViewModel
       }
 
       private static bool DefaultCanExecute(T parameter) => true;
-
-      private readonly Action<T> execute;
-      private readonly Predicate<T> canExecute;
    }
 }
