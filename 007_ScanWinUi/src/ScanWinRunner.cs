@@ -134,8 +134,7 @@ namespace ScanWinUi
         }
 
         /// <summary>
-        /// Starts the path through the default process launch, so a folder opens in its associated
-        /// shell handler.
+        /// Starts the path through the shell, so a folder opens in its associated shell handler.
         /// </summary>
         public static void OpenExplorer(string path)
         {
@@ -143,7 +142,8 @@ namespace ScanWinUi
             {
                 StartInfo =
                 {
-                    FileName = path
+                    FileName = path,
+                    UseShellExecute = true
                 }
             };
             process.Start();

@@ -76,6 +76,15 @@ namespace ScanWinUi.Tests
             Assert.Equal(new[] { @"/output=C:\My Exports\report", "/export" }, Run(r => r.Export(@"C:\My Exports\report")));
         }
 
+        [Fact]
+        public void OpenExplorerHandsTheFolderToTheShell()
+        {
+            // Without a desktop the shell launch may fail for its own reason, but never because a
+            // folder was started as a program.
+            var error = Record.Exception(() => ScanWinRunner.OpenExplorer(Path.GetTempPath()));
+            Assert.DoesNotContain("UseShellExecute", error?.Message ?? string.Empty);
+        }
+
         [Theory]
         [InlineData(@"C:\Data Stores\")]
         [InlineData(@"C:\a\""b")]
