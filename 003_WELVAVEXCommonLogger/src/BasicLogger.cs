@@ -14,6 +14,7 @@ namespace WELVAVEX.Common.Logger
     {
         private readonly object _lock = new object();
         private static BasicLogger _instance;
+        private static readonly object _instanceLock = new object();
         private MessagesAndStatistics _mas;
         private Stopwatch _stopWatch;
 
@@ -38,12 +39,15 @@ namespace WELVAVEX.Common.Logger
             {
                 // The logger is created on the first access, and every later call returns the same
                 // object.
-                if (_instance == null)
+                lock (_instanceLock)
                 {
-                    _instance = new BasicLogger();
-                }
+                    if (_instance == null)
+                    {
+                        _instance = new BasicLogger();
+                    }
 
-                return _instance;
+                    return _instance;
+                }
             }
         }
 

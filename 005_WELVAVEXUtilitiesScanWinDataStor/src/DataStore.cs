@@ -298,15 +298,14 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                         //Checksum
                         string md5 = FileHelpers.CalculateFileMd5(DATASTORE);
                         File.WriteAllText(DATASTORE + ".md5", EncryptionHelper.EncryptString(md5));
+
+                        _datastoreChanged = false;
                     }
                     catch (Exception ex)
                     {
                         _logger.LogMessage(LogTo.UI, MessageLevel.Fatal, "WMI_Inventory",
                             $"Error Saving to Data Store: {ex.Message}");
                     }
-
-
-                    _datastoreChanged = false;
                 }
             }
         }

@@ -135,7 +135,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
         /// <param name="importedDataStores"></param>
         private void AddComputersToDataStore(DataStoreModel importedDataStores)
         {
-            if ((importedDataStores == null) || (importedDataStores.Computers.Any() == false))
+            if (importedDataStores == null)
             {
                 return;
             }

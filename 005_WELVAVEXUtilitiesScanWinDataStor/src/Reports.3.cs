@@ -112,7 +112,7 @@ public partial class Reports : IReports
 		}
 
 		IEnumerable<AutodeskScoutItem> ns =
-	_computers.Where(o => o.HostServerNetworkLicense != null)
+	_computers.Where(o => o.HostServerNetworkLicense != null && o.Software.ContainsKey(ComputerComparer.Key.AutodeskNetLicense))
 	.OrderBy(o => o.Name).SelectMany(c => c.Software[ComputerComparer.Key.AutodeskNetLicense].AdlmData
 	.GroupBy(o => new { o.Name, o.Domain, o.Product, o.Version, o.Description })
 	.Select(s => new

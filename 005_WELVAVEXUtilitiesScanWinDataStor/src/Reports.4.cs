@@ -25,10 +25,10 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                     return;
                 }
 
-                // This is the most recent LastUsed across all computers, taken before the 90-day
-                // filter, so it is the newest usage date rather than the oldest. It is stamped on
+                // This is the oldest LastUsed across all computers (unknown dates aside), taken
+                // before the 90-day filter, so the period covers every usage date. It is stamped on
                 // every record as PeriodStart.
-                var periodStart = _computers.Where(w => w.HasSoftwareLastUsed).SelectMany(s => s.SoftwareLastUsed).OrderByDescending(o => o.LastUsed).FirstOrDefault()?.LastUsed;
+                var periodStart = _computers.Where(w => w.HasSoftwareLastUsed).SelectMany(s => s.SoftwareLastUsed).Min(o => o.LastUsed);
                 // PeriodEnd is the latest LastSuccessfulScan of any computer, including computers
                 // left out by the 90-day filter below.
                 var periodEnd = _computers.OrderByDescending(o => o.LastSuccessfulScan).FirstOrDefault()?.LastSuccessfulScan;

@@ -48,7 +48,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
 						AssetsNotInventoried = _computers.Count(w => !w.HasSuccessfulScan),
 						AssetsInventoriedWithErrors = _computers.Count(w => w.HasSuccessfulScan && w.Errors.Any()),
 						AssetsWithInstalls = _computers.Count(w => w.HasSuccessfulScan && w.HasSoftwareInstall),
-						AssetWithUninstalls = _computers.Count(w => w.HasSoftwareInstall && w.HasSoftwareLogs),
+						AssetWithUninstalls = _computers.Count(w => w.HasSoftwareLogs),
 						AssetsWithBorrowedLicense = _computers.Count(w => w.HasSiemensClientLicenseBorrowing()),
 						LicenseServersBorrowedCount = _computers.CountSiemensServerLicenseBorrowed(),
 						TeamcenterConsumerViolationsCount = teamcenterConsumerViolationsCount,

@@ -47,7 +47,8 @@ namespace NamedPipesHelper
             {
                 OmitXmlDeclaration = true,
                 Indent = false,
-                NewLineChars = string.Empty
+                NewLineChars = string.Empty,
+                NewLineHandling = NewLineHandling.None
             };
 
             // The runtime type is used, so a derived instance serializes with all of its own
@@ -59,7 +60,9 @@ namespace NamedPipesHelper
                 using (XmlWriter writer = XmlWriter.Create(stringWriter, settings))
                 {
                     ser.Serialize(writer, input, ns);
-                    return stringWriter.ToString();
+                    // Line breaks inside values are written as character references, so they
+                    // survive and the message stays on one line.
+                    return stringWriter.ToString().Replace("\r", "&#xD;").Replace("\n", "&#xA;");
                 }
             }
         }

@@ -101,6 +101,7 @@ namespace NamedPipesHelper
                             pipeServer.WaitForPipeDrain();
                             pipeServer.Disconnect();
                         }
+                        pipeServer.Dispose();
                     }
 
                 } while (!CancellationTokenSource.IsCancellationRequested);

@@ -42,7 +42,7 @@ namespace ScanWinUi
         {
             var fullPath = GetScanWinPath();
 
-            var process = new Process
+            using var process = new Process
             {
                 StartInfo =
                 {
@@ -78,7 +78,7 @@ namespace ScanWinUi
         {
             var fullPath = GetScanWinPath();
 
-            var process = new Process
+            using var process = new Process
             {
                 StartInfo =
                 {

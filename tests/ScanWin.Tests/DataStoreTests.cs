@@ -51,6 +51,15 @@ namespace ScanWin.Tests
             _store.ReloadDataStore(false);
             Assert.NotNull(_store.GetComputer(null, "SAVE02", null));
             Assert.False(Logged("checksum"));
+
+            // A save that fails keeps the changes for the next save.
+            _store.AddComputer(Pc("SAVE03"));
+            File.Delete(_file);
+            Directory.CreateDirectory(_file);
+            _store.SaveDataStore();
+            Directory.Delete(_file);
+            _store.SaveDataStore();
+            Assert.Contains("SAVE03", File.ReadAllText(_file));
         }
 
         [Fact]

@@ -15,6 +15,14 @@ namespace ScanWin.Tests
         }
 
         [Fact]
+        public void ClientDisposesWithoutAnOpenPipe()
+        {
+            var client = new NamedPipeClient("ScanWinTests");
+
+            Assert.Null(Record.Exception(() => client.Dispose()));
+        }
+
+        [Fact]
         public void ResponseWithContentRoundTripsOnOneLine()
         {
             var line = MessageHelper.EncodeResponse(new ResponseItem

@@ -70,6 +70,8 @@ namespace ScanWin.Tests
             old.LastSuccessfulScan = now.AddDays(-400);
             old.AutoCADProducts.Add(new AutoCADProduct { DisplayName = "Revit", Version = "2020", ActiveLicense = "adlm-net" });
             old.AutoCADProducts.Add(new AutoCADProduct { DisplayName = "Inventor", Version = "2019", ActiveLicense = "flex" });
+            // A licence host without network licence data still gets its share-scan row.
+            Add("NET").HostServerNetworkLicense = new HostNetworkLicense { PcName = "lic01" };
 
             new Reports().SaveReports(Path.Combine(_folder, "ScanWin"));
 
@@ -78,7 +80,7 @@ namespace ScanWin.Tests
             using (XLWorkbook workbook = new XLWorkbook(file))
             {
                 IXLWorksheet sheet = workbook.Worksheet("AutodeskProducts");
-                List<IXLRow> rows = sheet.RowsUsed().Skip(1).Where(r => new[] { "", "REC", "SUB", "OLD" }.Contains(Cell(r, "PC_Name"))).ToList();
+                List<IXLRow> rows = sheet.RowsUsed().Skip(1).Where(r => new[] { "", "REC", "SUB", "OLD", "NET" }.Contains(Cell(r, "PC_Name"))).ToList();
                 string[] expected =
                 {
                     "||Active Directory|",
@@ -89,7 +91,8 @@ namespace ScanWin.Tests
                     "SUB||Network Share Scan|", "SUB|ACD|ADLM Data|Activation Request",
                     "OLD||Network Share Scan|", "OLD|Revit|Network Share Scan|Uninstall Date", "OLD|Revit|Network Share Scan|Not Seen",
                     "OLD|Revit|Network Share Scan|ADLM (Interim License Server)", "OLD|Revit|Last Used|Last Used",
-                    "OLD|Inventor|Network Share Scan|Uninstall Date", "OLD|Inventor|Network Share Scan|Not Seen", "OLD|Inventor|Last Used|Last Used"
+                    "OLD|Inventor|Network Share Scan|Uninstall Date", "OLD|Inventor|Network Share Scan|Not Seen", "OLD|Inventor|Last Used|Last Used",
+                    "NET||Network Share Scan|"
                 };
                 Assert.Equal(expected.OrderBy(s => s, StringComparer.Ordinal), rows.Select(r => string.Join("|", Cell(r, "PC_Name"), Cell(r, "Autodesk_Products"), Cell(r, "Source"), Cell(r, "Action"))).OrderBy(s => s, StringComparer.Ordinal));
                 Func<string, IXLRow> shareScan = pc => rows.Single(r => Cell(r, "PC_Name") == pc && Cell(r, "Source") == "Network Share Scan" && Cell(r, "Action") == "");

@@ -124,6 +124,7 @@ namespace ScanWinUi.Behaviors
                     // same delegate later.
                     listbox.SetValue(OnListItemChangeProperty, onChange);
                     newValue.CollectionChanged += onChange;
+                    listbox.Unloaded -= Listbox_Unloaded;
                     listbox.Unloaded += Listbox_Unloaded;
                 }
             }
@@ -131,7 +132,7 @@ namespace ScanWinUi.Behaviors
 
         /// <summary>
         /// Detaches everything on unload so that the collection and the descriptor do not keep
-        /// holding the list box.
+        /// holding the list box, and attaches it again when the list box is loaded again.
         /// </summary>
         private static void Listbox_Unloaded(object sender,RoutedEventArgs e)
         {
@@ -139,6 +140,7 @@ namespace ScanWinUi.Behaviors
             if (listbox != null)
             {
                 listbox.Unloaded -= Listbox_Unloaded;
+                listbox.Loaded += Listbox_Loaded;
                 var dpd = TypeDescriptor.GetProperties(listbox)["ItemsSource"];
                 dpd.RemoveValueChanged(listbox, ListBox_ItemsSourceChanged);
 
@@ -152,6 +154,13 @@ namespace ScanWinUi.Behaviors
                     listbox.SetValue(OnListItemChangeProperty, null);
                 }
             }
+        }
+
+        private static void Listbox_Loaded(object sender, RoutedEventArgs e)
+        {
+            var listbox = (ListBox)sender;
+            listbox.Loaded -= Listbox_Loaded;
+            AutoScrollToBottomPropertyChanged(listbox, new DependencyPropertyChangedEventArgs(AutoScrollToBottomProperty, false, GetAutoScrollToBottom(listbox)));
         }
     }
 }

@@ -27,9 +27,9 @@ namespace ScanWinUi.ThemeManager
             switch (selectedTheme)
             {
                 case ApplicationThemes.Dark:
-                    return Light;
-                case ApplicationThemes.Light:
                     return Dark;
+                case ApplicationThemes.Light:
+                    return Light;
                 // Any other enum value gets the Light template.
                 default:
                     return Light;

@@ -1131,7 +1131,7 @@ namespace ScanWinUi.ViewModel
                     textToCopy = string.Empty;
                     break;
             }
-            if (string.IsNullOrEmpty(valueToCopy))
+            if (string.IsNullOrEmpty(textToCopy))
             {
                 return;
             }

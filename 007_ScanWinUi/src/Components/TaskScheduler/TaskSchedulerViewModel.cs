@@ -936,19 +936,19 @@ namespace ScanWinUi.Components.TaskScheduler
 
             if (Settings.Default.TaskScanItems != null)
             {
-                // One item that fails to parse ends the loop. Items added before it stay, and the
-                // exception is only written to the console.
-                try
+                // An item that fails to parse is skipped, and the exception is only written to the
+                // console.
+                foreach (var scanItem in Settings.Default.TaskScanItems)
                 {
-                    foreach (var scanItem in Settings.Default.TaskScanItems)
+                    try
                     {
                         // Create the config and add to scans
                         this.AddScanItem(ScanConfig.FromXml(scanItem));
                     }
-                }
-                catch (Exception e)
-                {
-                    Console.WriteLine(e);
+                    catch (Exception e)
+                    {
+                        Console.WriteLine(e);
+                    }
                 }
             }
 
