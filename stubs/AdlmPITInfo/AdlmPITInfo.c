@@ -1,9 +1,9 @@
 /*
- * Stand-in for the native AdlmPITInfo library that 002 (WELVAVEX.Common.AutodeskPitFileDecoder)
+ * Stand-in for the native AdlmPITInfo library that WELVAVEX.Common.AutodeskPitFileDecoder
  * calls through DllImport. The real library and its PIT format cannot be had here; this one reads
  * its own plain PIT format: a text file with one licence entry a line, the seven fields of
  * AdlmPITProdLicInfo in their order separated by '|'. Empty lines are skipped. It answers with
- * the status codes of 002's Enums.AdlmPITStatus. The strings stay owned by the handle until
+ * the status codes of the decoder's Enums.AdlmPITStatus. The strings stay owned by the handle until
  * deleteHandle.
  */
 #include <errno.h>
