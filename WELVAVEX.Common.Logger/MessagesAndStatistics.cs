@@ -83,10 +83,10 @@ namespace WELVAVEX.Common.Logger
         {
             // This always writes the shared instance, whatever object it is called on. An existing
             // file is overwritten.
-            var deb = new XmlSerializer(typeof(MessagesAndStatistics));
+            var serializer = new XmlSerializer(typeof(MessagesAndStatistics));
             using(TextWriter tw = new StreamWriter(filename))
             {
-                deb.Serialize(tw, Instance);
+                serializer.Serialize(tw, Instance);
             }
         }
     }
