@@ -62,8 +62,7 @@ namespace NamedPipesHelper
                 // Throws TimeoutException if no server instance is free within two seconds.
                 pipeClient.Connect(2000);
 
-                var reader = streamReader.ReadLine();
-                var initial = MessageHelper.DecodeResponse(reader);
+                var initial = MessageHelper.DecodeResponse(streamReader.ReadLine());
 
                 // Only Ready is a valid greeting, and any other value aborts the send before the
                 // message goes out.
