@@ -26,7 +26,6 @@ namespace WELVAVEX.Common.AutodeskPitFileDecoder
 
         /// <summary>
         /// ProductName takes the base product name and LicenseName takes the native product name.
-        /// Keep this mapping in mind before renaming fields.
         /// </summary>
         public AutodeskPitData(AdlmPITProdLicInfo AdlmPit)
         {
