@@ -131,7 +131,7 @@ namespace WELVAVEX.Common.Xml.Writers
 			if (!string.IsNullOrEmpty(hwData.LastLoggedOnUser))
 				Xr.WriteAttributeString("Usr", hwData.LastLoggedOnUser);
 			if (hwData.LastSeenDate.HasValue)
-				Xr.WriteAttributeString("LSD", GetDateTimeAsString(hwData.LastSeenDate.Value));
+				Xr.WriteAttributeString("LSD", GetDateAsString(hwData.LastSeenDate.Value));
 			if (!string.IsNullOrEmpty(hwData.Environment))
 				Xr.WriteAttributeString("Env", hwData.Environment);
 			if (!string.IsNullOrEmpty(hwData.PhysicalHost))
@@ -151,7 +151,7 @@ namespace WELVAVEX.Common.Xml.Writers
 			if (hwData.CPUThreads.HasValue)
 				Xr.WriteAttributeString("CThr", XmlConvert.ToString(hwData.CPUThreads.Value));
 			if (hwData.BIOSDate.HasValue)
-				Xr.WriteAttributeString("BDt", GetDateTimeAsString(hwData.BIOSDate.Value));
+				Xr.WriteAttributeString("BDt", GetDateAsString(hwData.BIOSDate.Value));
 			if (!string.IsNullOrEmpty(hwData.UserSpec1))
 				Xr.WriteAttributeString("US1", hwData.UserSpec1);
 			if (!string.IsNullOrEmpty(hwData.UserSpec2))
@@ -173,11 +173,11 @@ namespace WELVAVEX.Common.Xml.Writers
 			if (!string.IsNullOrEmpty(hwData.Description))
 				Xr.WriteAttributeString("Desc", hwData.Description);
 			if (hwData.ShipDate.HasValue)
-				Xr.WriteAttributeString("Ship", GetDateTimeAsString(hwData.ShipDate.Value));
+				Xr.WriteAttributeString("Ship", GetDateAsString(hwData.ShipDate.Value));
 			if (hwData.WarrantyStartDate.HasValue)
-				Xr.WriteAttributeString("WrSt", GetDateTimeAsString(hwData.WarrantyStartDate.Value));
+				Xr.WriteAttributeString("WrSt", GetDateAsString(hwData.WarrantyStartDate.Value));
 			if (hwData.WarrantyEndDate.HasValue)
-				Xr.WriteAttributeString("WrEd", GetDateTimeAsString(hwData.WarrantyEndDate.Value));
+				Xr.WriteAttributeString("WrEd", GetDateAsString(hwData.WarrantyEndDate.Value));
 			
 			Xr.WriteEndElement();
 		}
@@ -186,7 +186,7 @@ namespace WELVAVEX.Common.Xml.Writers
 		/// <summary>
 		/// Keeps the date only and drops the time, e.g. 5 March 2021 14:07 gives "2021-03-05".
 		/// </summary>
-		private string GetDateTimeAsString(DateTime date)
+		private string GetDateAsString(DateTime date)
 		{
 			return date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
 		}
