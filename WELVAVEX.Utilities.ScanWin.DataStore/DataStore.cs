@@ -77,15 +77,15 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                     //Add Users full control so ScanWin UI can save to DB File
                     try
                     {
-                        DirectoryInfo fileInfo = new DirectoryInfo(folderPath);
-                        DirectorySecurity dSecurity = fileInfo.GetAccessControl();
+                        DirectoryInfo directoryInfo = new DirectoryInfo(folderPath);
+                        DirectorySecurity dSecurity = directoryInfo.GetAccessControl();
                         dSecurity.AddAccessRule(new FileSystemAccessRule(
                             new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null),
                             FileSystemRights.FullControl,
                             InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit,
                             PropagationFlags.NoPropagateInherit,
                             AccessControlType.Allow));
-                        fileInfo.SetAccessControl(dSecurity);
+                        directoryInfo.SetAccessControl(dSecurity);
                     }
                     catch { }
 
