@@ -72,15 +72,15 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                 try
                 {
                     _logger.LogMessage(LogTo.File, MessageLevel.Verbose, "WMI_Inventory", ("Importing Data Store: " + filePath));
-                    DataStoreModel importedDataStores;
+                    DataStoreModel importedDataStore;
                     try
                     {
-                        importedDataStores = XmlHelper.ReadFromXmlFile<DataStoreModel>(filePath);
+                        importedDataStore = XmlHelper.ReadFromXmlFile<DataStoreModel>(filePath);
                     }
                     catch (InvalidOperationException)
                     {
                         _logger.LogMessage(LogTo.File, MessageLevel.Warning, "WMI_Inventory", "Error Loading Data Store - attempting to load old format.");
-                        importedDataStores = new DataStoreModel()
+                        importedDataStore = new DataStoreModel()
                         {
                             Computers = XmlHelper.ReadFromXmlFile<List<Computer>>(filePath),
                             Created = DateTime.Now,
@@ -104,7 +104,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
 
                         if (!string.Equals(calculated_hash, compare_hash))
                         {
-                            importedDataStores.Log.Add(new DataStoreLogItem
+                            importedDataStore.Log.Add(new DataStoreLogItem
                             {
                                 TimeStamp = DateTime.Now,
                                 Message = "Imported Data Store checksum does not match checksum file: " + filePath
@@ -113,15 +113,15 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                     }
                     else
                     {
-                        importedDataStores.Log.Add(new DataStoreLogItem
+                        importedDataStore.Log.Add(new DataStoreLogItem
                         {
                             TimeStamp = DateTime.Now,
                             Message = "Imported Data Store checksum file is not present: " + filePath
                         });
                     }
 
-                    _logger.LogMessage(LogTo.File, MessageLevel.Verbose, "WMI_Inventory", string.Format("Merging {0} computers.", importedDataStores.Computers.Count));
-                    AddComputersToDataStore(importedDataStores);
+                    _logger.LogMessage(LogTo.File, MessageLevel.Verbose, "WMI_Inventory", string.Format("Merging {0} computers.", importedDataStore.Computers.Count));
+                    AddComputersToDataStore(importedDataStore);
                 }
                 catch (Exception ex)
                 {
@@ -132,15 +132,15 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
         /// <summary>
         /// Adds/Updates computers in _dataStore
         /// </summary>
-        /// <param name="importedDataStores"></param>
-        private void AddComputersToDataStore(DataStoreModel importedDataStores)
+        /// <param name="importedDataStore"></param>
+        private void AddComputersToDataStore(DataStoreModel importedDataStore)
         {
-            if (importedDataStores == null)
+            if (importedDataStore == null)
             {
                 return;
             }
 
-            foreach (Computer importedComputer in importedDataStores.Computers)
+            foreach (Computer importedComputer in importedDataStore.Computers)
             {
                 Computer currentComputer = _dataStore.GetComputer(importedComputer);
                 if (currentComputer == null)
@@ -165,7 +165,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
             }
 
             // Add any new Log events
-            foreach (DataStoreLogItem logItem in importedDataStores.Log)
+            foreach (DataStoreLogItem logItem in importedDataStore.Log)
             {
                 _dataStore.AddDataStoreLog(logItem);
             }
