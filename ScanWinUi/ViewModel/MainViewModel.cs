@@ -1103,14 +1103,14 @@ namespace ScanWinUi.ViewModel
         /// Keys match the context menu's command parameters, and unknown keys give an empty string.
         /// FQDN joins name and domain with a dot; "PC01" and "corp.local" give "PC01.corp.local".
         /// </summary>
-        private void ContextMenu_CopyDeviceAttributeCommand(string valueToCopy)
+        private void ContextMenu_CopyDeviceAttributeCommand(string attributeName)
         {
-            if (string.IsNullOrEmpty(valueToCopy))
+            if (string.IsNullOrEmpty(attributeName))
             {
                 return;
             }
             string textToCopy;
-            switch (valueToCopy)
+            switch (attributeName)
             {
                 case "DeviceName":
                     textToCopy = SelectedComputer.NameFromWMI;
