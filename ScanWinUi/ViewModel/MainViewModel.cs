@@ -656,9 +656,9 @@ namespace ScanWinUi.ViewModel
         /// Adds the result of ShallowCopy rather than the live config, because the form keeps
         /// editing _scanConfig after scheduling.
         /// </summary>
-        private void UpdateScanSchedule(PasswordBox password)
+        private void UpdateScanSchedule(PasswordBox passwordBox)
         {
-            _scanConfig.Password = password.Password;
+            _scanConfig.Password = passwordBox.Password;
             ViewModelLocator.Instance.TaskScheduler.AddScanItem(_scanConfig.ShallowCopy());
             SelectedTabIndex = 2;
         }
@@ -987,9 +987,9 @@ namespace ScanWinUi.ViewModel
         /// The previous results are unloaded before the scan starts, and the grid stays empty until
         /// Scanner_Completed reloads them.
         /// </summary>
-        private void Scan_Start_Command(PasswordBox password)
+        private void Scan_Start_Command(PasswordBox passwordBox)
         {
-            _scanConfig.Password = password.Password;
+            _scanConfig.Password = passwordBox.Password;
             BackgroundWorker scanner = new BackgroundWorker();
             scanner.DoWork += Scanner_DoWork;
             scanner.RunWorkerCompleted += Scanner_Completed;
