@@ -656,9 +656,9 @@ namespace ScanWinUi.ViewModel
         /// Adds the result of ShallowCopy rather than the live config, because the form keeps
         /// editing _scanConfig after scheduling.
         /// </summary>
-        private void UpdateScanSchedule(PasswordBox password)
+        private void UpdateScanSchedule(PasswordBox passwordBox)
         {
-            _scanConfig.Password = password.Password;
+            _scanConfig.Password = passwordBox.Password;
             ViewModelLocator.Instance.TaskScheduler.AddScanItem(_scanConfig.ShallowCopy());
             SelectedTabIndex = 2;
         }
@@ -987,9 +987,9 @@ namespace ScanWinUi.ViewModel
         /// The previous results are unloaded before the scan starts, and the grid stays empty until
         /// Scanner_Completed reloads them.
         /// </summary>
-        private void Scan_Start_Command(PasswordBox password)
+        private void Scan_Start_Command(PasswordBox passwordBox)
         {
-            _scanConfig.Password = password.Password;
+            _scanConfig.Password = passwordBox.Password;
             BackgroundWorker scanner = new BackgroundWorker();
             scanner.DoWork += Scanner_DoWork;
             scanner.RunWorkerCompleted += Scanner_Completed;
@@ -1103,14 +1103,14 @@ namespace ScanWinUi.ViewModel
         /// Keys match the context menu's command parameters, and unknown keys give an empty string.
         /// FQDN joins name and domain with a dot; "PC01" and "corp.local" give "PC01.corp.local".
         /// </summary>
-        private void ContextMenu_CopyDeviceAttributeCommand(string valueToCopy)
+        private void ContextMenu_CopyDeviceAttributeCommand(string attributeName)
         {
-            if (string.IsNullOrEmpty(valueToCopy))
+            if (string.IsNullOrEmpty(attributeName))
             {
                 return;
             }
             string textToCopy;
-            switch (valueToCopy)
+            switch (attributeName)
             {
                 case "DeviceName":
                     textToCopy = SelectedComputer.NameFromWMI;
