@@ -18,7 +18,7 @@ namespace ScanWinUi.Helpers
         /// <summary>
         /// SCHED_S_TASK_HAS_NOT_RUN: the result reported for a task that has not yet run.
         /// </summary>
-        private const int TaskHasNotRun = 267011;
+        public const int TaskHasNotRun = 267011;
 
         /// <summary>
         /// HRESULTs of a refused account: ERROR_LOGON_FAILURE, ERROR_ACCOUNT_RESTRICTION,

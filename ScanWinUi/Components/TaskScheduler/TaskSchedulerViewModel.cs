@@ -150,7 +150,7 @@ namespace ScanWinUi.Components.TaskScheduler
                 var result = TaskSchedulerHelper.GetLastRunResult();
 
                 // The task has not yet run
-                this.HasPreviouslyRan = result != 267011;
+                this.HasPreviouslyRan = result != TaskSchedulerHelper.TaskHasNotRun;
                 return TaskSchedulerMessageHelper.ParseMessageConstant(result);
             }
         }
