@@ -575,8 +575,7 @@ namespace ScanWinUi.Components.TaskScheduler
             }
 
             // Try get the match
-            var result = this._scheduledScans.FirstOrDefault(item => item.Equals(scanConfig));
-            return result;
+            return this._scheduledScans.FirstOrDefault(item => item.Equals(scanConfig));
         }
 
         /// <summary>
@@ -628,8 +627,7 @@ namespace ScanWinUi.Components.TaskScheduler
             this.ActiveDaysOfTheWeek[5].IsActive = true;        // Fri
             this.ActiveDaysOfTheWeek[6].IsActive = false;       // Sat
 
-            var dataStore = DataStore.Instance;
-            this.OutputFolder = dataStore.DATASTOREFOLDERPATH;
+            this.OutputFolder = DataStore.Instance.DATASTOREFOLDERPATH;
         }
 
         /// <summary>
@@ -668,13 +666,11 @@ namespace ScanWinUi.Components.TaskScheduler
             // requery of these predicates queries the task scheduler again.
             var isTaskScheduleIdle = this.IsTaskScheduleIdle;
 
-            var canSave = isOutputFolderValid &&
-                          isDaysOfTheWeekValid &&
-                          isDurationValid &&
-                          isIntervalValid &&
-                          isTaskScheduleIdle;
-
-            return canSave;
+            return isOutputFolderValid &&
+                   isDaysOfTheWeekValid &&
+                   isDurationValid &&
+                   isIntervalValid &&
+                   isTaskScheduleIdle;
 
         }
 
@@ -707,9 +703,7 @@ namespace ScanWinUi.Components.TaskScheduler
                 // The dialog is modal over the main window. Closing it without confirming ends the
                 // save before the batch file or task is written.
                 var authenticationDialog = new AuthenticationDialog { Owner = Application.Current.MainWindow };
-                var showDialog = authenticationDialog.ShowDialog();
-
-                if (showDialog == true)
+                if (authenticationDialog.ShowDialog() == true)
                 {
                     username = authenticationDialog.Username;
                     password = authenticationDialog.Password;
@@ -1367,8 +1361,7 @@ namespace ScanWinUi.Components.TaskScheduler
         /// </summary>
         private static string GetDataStoreFolder()
         {
-            var dataStore = DataStore.Instance;
-            return dataStore.DATASTOREFOLDERPATH;
+            return DataStore.Instance.DATASTOREFOLDERPATH;
         }
 
         #endregion
