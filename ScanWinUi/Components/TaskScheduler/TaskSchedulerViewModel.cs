@@ -1256,7 +1256,7 @@ namespace ScanWinUi.Components.TaskScheduler
 
             if (!scanConfig.IsWindowsIntegrated)
             {
-                string encryptedComputerNameScanConfig;
+                string credentials;
 
                 // A user name with an empty password is passed through unchanged. Every other
                 // combination, including both values empty, goes through
@@ -1264,14 +1264,14 @@ namespace ScanWinUi.Components.TaskScheduler
                 // all.
                 if (!string.IsNullOrEmpty(scanConfig.UserName) && string.IsNullOrEmpty(scanConfig.Password))
                 {
-                    encryptedComputerNameScanConfig = scanConfig.UserName;
+                    credentials = scanConfig.UserName;
                 }
                 else
                 {
-                    encryptedComputerNameScanConfig = EncryptionHelper.EncryptCredentialsCmdSafe(scanConfig.UserName, scanConfig.Password);
+                    credentials = EncryptionHelper.EncryptCredentialsCmdSafe(scanConfig.UserName, scanConfig.Password);
                 }
 
-                command.Append("/cred=\"" + EscapeQuotedBatchValue(encryptedComputerNameScanConfig) + "\" ");
+                command.Append("/cred=\"" + EscapeQuotedBatchValue(credentials) + "\" ");
             }
 
             if (scanConfig.IsActiveDirectoryScan)
