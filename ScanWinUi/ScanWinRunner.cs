@@ -173,20 +173,20 @@ namespace ScanWinUi
             // With Windows-integrated authentication no /cred switch is sent.
             if (!scanConfig.IsWindowsIntegrated)
 	        {
-		        string domainUser;
+		        string credentials;
                 // A user name with no password is passed through unchanged as an already-encrypted
                 // credential string; any other combination is encrypted here.
                 if (!string.IsNullOrEmpty(scanConfig.UserName) && string.IsNullOrEmpty(scanConfig.Password))
 			    {
 				    //Already encrypted by CLI
-				    domainUser = scanConfig.UserName;
+				    credentials = scanConfig.UserName;
 			    }
 			    else
 			    {
-				    domainUser = EncryptionHelper.EncryptCredentialsCmdSafe(scanConfig.UserName, scanConfig.Password);
+				    credentials = EncryptionHelper.EncryptCredentialsCmdSafe(scanConfig.UserName, scanConfig.Password);
 			    }
 
-		        argumentsBuilder.Append("/cred=" + QuoteArgument(domainUser) + " ");
+		        argumentsBuilder.Append("/cred=" + QuoteArgument(credentials) + " ");
 	        }
 
             // Discovery flags are not mutually exclusive here; every one set adds its own switch.
