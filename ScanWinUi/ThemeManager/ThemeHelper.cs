@@ -15,12 +15,8 @@ namespace ScanWinUi.ThemeManager
             // every call adds one more handler.
             MahApps.Metro.ThemeManager.IsThemeChanged += (sender, args) =>
             {
-                var theme = args.AppTheme;
-
-                var accent = args.Accent;
-
                 MahApps.Metro.ThemeManager.ChangeAppStyle(userControl.Resources,
-                                        accent, theme);
+                                        args.Accent, args.AppTheme);
             };
         }
     }
