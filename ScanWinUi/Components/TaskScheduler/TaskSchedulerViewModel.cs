@@ -150,7 +150,7 @@ namespace ScanWinUi.Components.TaskScheduler
                 var result = TaskSchedulerHelper.GetLastRunResult();
 
                 // The task has not yet run
-                this.HasPreviouslyRan = result != 267011;
+                this.HasPreviouslyRan = result != TaskSchedulerHelper.TaskHasNotRun;
                 return TaskSchedulerMessageHelper.ParseMessageConstant(result);
             }
         }
@@ -575,8 +575,7 @@ namespace ScanWinUi.Components.TaskScheduler
             }
 
             // Try get the match
-            var result = this._scheduledScans.FirstOrDefault(item => item.Equals(scanConfig));
-            return result;
+            return this._scheduledScans.FirstOrDefault(item => item.Equals(scanConfig));
         }
 
         /// <summary>
@@ -628,8 +627,7 @@ namespace ScanWinUi.Components.TaskScheduler
             this.ActiveDaysOfTheWeek[5].IsActive = true;        // Fri
             this.ActiveDaysOfTheWeek[6].IsActive = false;       // Sat
 
-            var dataStore = DataStore.Instance;
-            this.OutputFolder = dataStore.DATASTOREFOLDERPATH;
+            this.OutputFolder = DataStore.Instance.DATASTOREFOLDERPATH;
         }
 
         /// <summary>
@@ -668,13 +666,11 @@ namespace ScanWinUi.Components.TaskScheduler
             // requery of these predicates queries the task scheduler again.
             var isTaskScheduleIdle = this.IsTaskScheduleIdle;
 
-            var canSave = isOutputFolderValid &&
-                          isDaysOfTheWeekValid &&
-                          isDurationValid &&
-                          isIntervalValid &&
-                          isTaskScheduleIdle;
-
-            return canSave;
+            return isOutputFolderValid &&
+                   isDaysOfTheWeekValid &&
+                   isDurationValid &&
+                   isIntervalValid &&
+                   isTaskScheduleIdle;
 
         }
 
@@ -707,9 +703,7 @@ namespace ScanWinUi.Components.TaskScheduler
                 // The dialog is modal over the main window. Closing it without confirming ends the
                 // save before the batch file or task is written.
                 var authenticationDialog = new AuthenticationDialog { Owner = Application.Current.MainWindow };
-                var showDialog = authenticationDialog.ShowDialog();
-
-                if (showDialog == true)
+                if (authenticationDialog.ShowDialog() == true)
                 {
                     username = authenticationDialog.Username;
                     password = authenticationDialog.Password;
@@ -1262,7 +1256,7 @@ namespace ScanWinUi.Components.TaskScheduler
 
             if (!scanConfig.IsWindowsIntegrated)
             {
-                string encryptedComputerNameScanConfig;
+                string credentials;
 
                 // A user name with an empty password is passed through unchanged. Every other
                 // combination, including both values empty, goes through
@@ -1270,14 +1264,14 @@ namespace ScanWinUi.Components.TaskScheduler
                 // all.
                 if (!string.IsNullOrEmpty(scanConfig.UserName) && string.IsNullOrEmpty(scanConfig.Password))
                 {
-                    encryptedComputerNameScanConfig = scanConfig.UserName;
+                    credentials = scanConfig.UserName;
                 }
                 else
                 {
-                    encryptedComputerNameScanConfig = EncryptionHelper.EncryptCredentialsCmdSafe(scanConfig.UserName, scanConfig.Password);
+                    credentials = EncryptionHelper.EncryptCredentialsCmdSafe(scanConfig.UserName, scanConfig.Password);
                 }
 
-                command.Append("/cred=\"" + EscapeQuotedBatchValue(encryptedComputerNameScanConfig) + "\" ");
+                command.Append("/cred=\"" + EscapeQuotedBatchValue(credentials) + "\" ");
             }
 
             if (scanConfig.IsActiveDirectoryScan)
@@ -1367,8 +1361,7 @@ namespace ScanWinUi.Components.TaskScheduler
         /// </summary>
         private static string GetDataStoreFolder()
         {
-            var dataStore = DataStore.Instance;
-            return dataStore.DATASTOREFOLDERPATH;
+            return DataStore.Instance.DATASTOREFOLDERPATH;
         }
 
         #endregion
