@@ -719,7 +719,7 @@ namespace ScanWinUi.ViewModel
             }
             catch (Exception ex)
             {
-                _dialogService.ShowMessage("Error: " + ex.Message);
+                _dialogService.ShowMessage(ScanWinUiStringConsts.ERROR + ScanWinUiStringConsts.COLONSPACE + ex.Message);
             }
         }
 
@@ -855,7 +855,7 @@ namespace ScanWinUi.ViewModel
                 // description, compared ignoring case.
                 case Enums.Filters.FilesSoftwareDetailDevices:
                     Computers.Clear();
-                    foreach (var computer in _computers.Where(c => c.HasFiles && c.Files.Exists(x => x.Publisher.Equals("Siemens", StringComparison.InvariantCultureIgnoreCase) && x.Description.Equals("Software Detail", StringComparison.InvariantCultureIgnoreCase))))
+                    foreach (var computer in _computers.Where(c => c.HasFiles && c.Files.Exists(x => x.Publisher.Equals(ScanWinUiStringConsts.SIEMENS, StringComparison.InvariantCultureIgnoreCase) && x.Description.Equals(ScanWinUiStringConsts.SOFTWAREDETAIL, StringComparison.InvariantCultureIgnoreCase))))
                     {
                         Computers.Add(computer);
                     }
@@ -947,7 +947,7 @@ namespace ScanWinUi.ViewModel
                 ValidateNames = false,
                 CheckFileExists = false,
                 CheckPathExists = true,
-                Title = "Export Reports",
+                Title = ScanWinUiStringConsts.EXPORTREPORTS,
                 RestoreDirectory = true
             };
             dlg.FileName = "AutodeskProducts.xlsx";
@@ -967,7 +967,7 @@ namespace ScanWinUi.ViewModel
                 if (string.IsNullOrEmpty(safeFileName) ||
                     !FileHelpers.ValidateBaseFileName(safeFileName))
                 {
-                    _dialogService.ShowMessage("Error: Invalid Path: " + safeFileName);
+                    _dialogService.ShowMessage(ScanWinUiStringConsts.ERROR + ScanWinUiStringConsts.COLONSPACE + ScanWinUiStringConsts.INVALIDPATH + ScanWinUiStringConsts.COLONSPACE + safeFileName);
                     return;
                 }
 
@@ -1014,7 +1014,7 @@ namespace ScanWinUi.ViewModel
                 _cancelRequested = true;
                 try
                 {
-                    NamedPipeClient client = new NamedPipeClient("ScanWin");
+                    NamedPipeClient client = new NamedPipeClient(ScanWinUiStringConsts.SCANWIN);
                     client.RequestServerQuit();
                 }
                 catch
@@ -1059,7 +1059,7 @@ namespace ScanWinUi.ViewModel
                 string safePath = Path.GetDirectoryName(dlg.FileName);
                 if (string.IsNullOrEmpty(safePath) || !Directory.Exists(safePath))
                 {
-                    _dialogService.ShowMessage("Error: Invalid Path: " + safePath);
+                    _dialogService.ShowMessage(ScanWinUiStringConsts.ERROR + ScanWinUiStringConsts.COLONSPACE + ScanWinUiStringConsts.INVALIDPATH + ScanWinUiStringConsts.COLONSPACE + safePath);
                     return;
                 }
 
@@ -1168,7 +1168,7 @@ namespace ScanWinUi.ViewModel
         private void OutputHandler(object sendingProcess, DataReceivedEventArgs outLine)
         {
             // Collect the sort command output.
-            ScanLog = ScanLog + outLine.Data + "\r\n";
+            ScanLog = ScanLog + outLine.Data + ScanWinUiStringConsts.CRLF;
         }
 
         /// <summary>
@@ -1187,7 +1187,7 @@ namespace ScanWinUi.ViewModel
             }
             catch (Exception ex)
             {
-                ScanLog = ScanLog + "Error performing scan: " + ex.Message;
+                ScanLog = ScanLog + ScanWinUiStringConsts.ERRORPERFORMINGSCAN + ScanWinUiStringConsts.COLONSPACE + ex.Message;
                 _scanWasSuccessful = false;
             }
         }
@@ -1201,9 +1201,9 @@ namespace ScanWinUi.ViewModel
         {
             if (_scanWasSuccessful)
             {
-                ScanLog += "Scan Complete - Reloading Data Store";
+                ScanLog += ScanWinUiStringConsts.SCANCOMPLETE + ScanWinUiStringConsts.SPACER + ScanWinUiStringConsts.RELOADINGDATASTORE;
                 await Refresh();
-                ScanLog += "\r\nReload Complete";
+                ScanLog += ScanWinUiStringConsts.CRLF + ScanWinUiStringConsts.RELOADCOMPLETE;
             }
             UiIsEnabled = true;
             _cancelRequested = false;
@@ -1226,15 +1226,15 @@ namespace ScanWinUi.ViewModel
             }
             catch (Exception ex)
             {
-                ScanLog = ScanLog + "Error importing data stores: " + ex.Message;
+                ScanLog = ScanLog + ScanWinUiStringConsts.ERRORIMPORTINGDATASTORES + ScanWinUiStringConsts.COLONSPACE + ex.Message;
             }
         }
 
         private async void Importer_Completed(object sender, RunWorkerCompletedEventArgs e)
         {
-            ScanLog += "Import Complete - Reloading Data Store";
+            ScanLog += ScanWinUiStringConsts.IMPORTCOMPLETE + ScanWinUiStringConsts.SPACER + ScanWinUiStringConsts.RELOADINGDATASTORE;
             await Refresh();
-            ScanLog += "\r\nReload Complete";
+            ScanLog += ScanWinUiStringConsts.CRLF + ScanWinUiStringConsts.RELOADCOMPLETE;
             UiIsEnabled = true;
         }
 
@@ -1256,7 +1256,7 @@ namespace ScanWinUi.ViewModel
             }
             catch (Exception ex)
             {
-                ScanLog = ScanLog + "Error exporting reports: " + ex.Message;
+                ScanLog = ScanLog + ScanWinUiStringConsts.ERROREXPORTINGREPORTS + ScanWinUiStringConsts.COLONSPACE + ex.Message;
             }
         }
 
@@ -1265,7 +1265,7 @@ namespace ScanWinUi.ViewModel
         /// </summary>
         private void Exporter_Completed(object sender, RunWorkerCompletedEventArgs e)
         {
-            ScanLog += "\r\nExport Complete";
+            ScanLog += ScanWinUiStringConsts.CRLF + ScanWinUiStringConsts.EXPORTCOMPLETE;
             UiIsEnabled = true;
         }
 

@@ -694,7 +694,7 @@ namespace ScanWinUi.Components.TaskScheduler
                     message += this.OutputFolder + Environment.NewLine + Environment.NewLine;
                     message += "Please enter a valid output path";
 
-                    WinForms.MessageBox.Show(message, "Invalid Path", WinForms.MessageBoxButtons.OK, WinForms.MessageBoxIcon.Warning);
+                    WinForms.MessageBox.Show(message, ScanWinUiStringConsts.INVALIDPATH, WinForms.MessageBoxButtons.OK, WinForms.MessageBoxIcon.Warning);
                     return;
                 }
 
