@@ -8,13 +8,13 @@ using WELVAVEX.Common.Xml.Writers;
 using WELVAVEX.Common.Logger.Enums;
 using WELVAVEX.Common.Logger;
 using WELVAVEX.Utilities.ScanWin.Common;
-using DriverPack = WELVAVEX.Utilities.ScanWin.Common.Model;
+using Model = WELVAVEX.Utilities.ScanWin.Common.Model;
 
 namespace WELVAVEX.Utilities.ScanWin.Data_Store
 {
     public partial class Reports : IReports
     {
-        private void Report_LD_EsiData(string baseFileName, List<DriverPack.Computer> _computers, DateTime dateMinus90)
+        private void Report_LD_EsiData(string baseFileName, List<Model.Computer> _computers, DateTime dateMinus90)
         {
             try
             {
@@ -161,7 +161,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                     $"Error saving ESI Data: {ex.Message}");
             }
         }
-        private void Report_LD_HardwareData(string baseFileName, List<DriverPack.Computer> _computers, DateTime dateMinus90)
+        private void Report_LD_HardwareData(string baseFileName, List<Model.Computer> _computers, DateTime dateMinus90)
         {
             try
             {
@@ -259,7 +259,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
 
         }
 
-        private void Report_ScanStatus(string baseFileName, List<DriverPack.Computer> _computers)
+        private void Report_ScanStatus(string baseFileName, List<Model.Computer> _computers)
         {
             try
             {
