@@ -13,7 +13,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
 {
 public partial class Reports : IReports
 {
-	private void Report_AutodeskScoutReport(string baseFileName, List<Computer> _computers, DateTime dateMinus90)
+	private void Report_AutodeskScoutReport(string baseFileName, List<Computer> _computers, DateTime historyDateFilter)
 	{
 		try
 		{
@@ -36,7 +36,7 @@ public partial class Reports : IReports
 		}));
 		allItems.AddRange(items2);
 
-		IEnumerable<AutodeskScoutItem> items3 = _computers.Where(o => !dateMinus90.SmallerThan(o.LastSuccessfulScan)).OrderBy(o => o.Name).SelectMany(c =>
+		IEnumerable<AutodeskScoutItem> items3 = _computers.Where(o => !historyDateFilter.SmallerThan(o.LastSuccessfulScan)).OrderBy(o => o.Name).SelectMany(c =>
 		c.AutoCADProducts.OrderBy(o => o.Version).Select(o => new AutodeskScoutItem()
 		{
 			PC_Name = c.Name, Domain = c.Domain, Source = "Network Share Scan", Last_Count_Date = c.Hardware.LastSeenDate, Query_Date = c.LastSuccessfulScan.ToXmlDateTimeString(),
@@ -45,7 +45,7 @@ public partial class Reports : IReports
 		}));
 		allItems.AddRange(items3);
 
-		IEnumerable<AutodeskScoutItem> items4 = _computers.Where(o => dateMinus90.SmallerThan(o.LastSuccessfulScan)).OrderBy(o => o.Name).SelectMany(c =>
+		IEnumerable<AutodeskScoutItem> items4 = _computers.Where(o => historyDateFilter.SmallerThan(o.LastSuccessfulScan)).OrderBy(o => o.Name).SelectMany(c =>
 		c.AutoCADProducts.OrderBy(o => o.Version).Select(o => new AutodeskScoutItem()
 		{
 			PC_Name = c.Name, Domain = c.Domain, Source = "Network Share Scan", Last_Count_Date = c.Hardware.LastSeenDate, Query_Date = c.LastSuccessfulScan.ToXmlDateTimeString(),
@@ -54,7 +54,7 @@ public partial class Reports : IReports
 		}));
 		allItems.AddRange(items4);
 
-		IEnumerable<AutodeskScoutItem> items5 = _computers.Where(o => !dateMinus90.SmallerThan(o.LastSuccessfulScan)).OrderBy(o => o.Name).SelectMany(c =>
+		IEnumerable<AutodeskScoutItem> items5 = _computers.Where(o => !historyDateFilter.SmallerThan(o.LastSuccessfulScan)).OrderBy(o => o.Name).SelectMany(c =>
 		c.AutoCADProducts.OrderBy(o => o.Version).Where(o => o.ActiveLicense != null && o.ActiveLicense.Contains("adlm")).Select(o => new AutodeskScoutItem()
 		{
 			PC_Name = c.Name, Domain = c.Domain, Source = "Network Share Scan", Last_Count_Date = c.Hardware.LastSeenDate, Query_Date = c.LastSuccessfulScan.ToXmlDateTimeString(),

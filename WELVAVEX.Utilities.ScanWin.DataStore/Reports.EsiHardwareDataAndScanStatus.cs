@@ -14,7 +14,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
 {
     public partial class Reports : IReports
     {
-        private void Report_LD_EsiData(string baseFileName, List<Model.Computer> _computers, DateTime dateMinus90)
+        private void Report_LD_EsiData(string baseFileName, List<Model.Computer> _computers, DateTime historyDateFilter)
         {
             try
             {
@@ -26,7 +26,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                 // the other sections. A computer with no ExchangeInstance or no Edition is skipped
                 // through the null-conditional check.
                 var exchangeData = _computers
-                    .Where(w => w.ExchangeInstance?.Edition != null && w.ExchangeInstance.ScanDate > dateMinus90)
+                    .Where(w => w.ExchangeInstance?.Edition != null && w.ExchangeInstance.ScanDate > historyDateFilter)
                     .Select(s =>
                     {
                         var esiRecord = new MsiDataRecord
@@ -42,7 +42,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                 // SQL rows leave Version empty and put the licensing metric, derived from the
                 // edition text, in Metric instead.
                 var sqlData = _computers
-                    .Where(w => w.Hardware.LastSeenDate > dateMinus90)
+                    .Where(w => w.Hardware.LastSeenDate > historyDateFilter)
                     .SelectMany(c => c.SqlInstances.Select(s =>
                     {
                         var esiRecord = new MsiDataRecord
@@ -57,7 +57,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                     }));
 
                 var softwareData = _computers
-                    .Where(w => w.Hardware.LastSeenDate > dateMinus90)
+                    .Where(w => w.Hardware.LastSeenDate > historyDateFilter)
                     .SelectMany(c => c.SoftwareInstalls.Select(s =>
                     {
                         // Publisher and Product are cut to 255 characters and Version to 180, so
@@ -77,7 +77,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                 // Windows Server 2019 Standard" becomes "Windows Server 2019 Standard".
                 var oSData = _computers
                     .Where(w => !string.IsNullOrEmpty(w.Hardware.OperatingSystem) && !w.IsActiveDirectoryOnly &&
-                                w.Hardware.LastSeenDate > dateMinus90)
+                                w.Hardware.LastSeenDate > historyDateFilter)
                     .Select(s =>
                     {
                         var esiRecord = new MsiDataRecord
@@ -94,7 +94,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                 // The ordering here is lost in the final sort of esiData, and only computers whose
                 // HasSerialNumbers is set contribute rows.
                 var serialData = _computers.OrderBy(o => o.Name)
-                                           .Where(w => w.Hardware.LastSeenDate > dateMinus90 && w.HasSerialNumbers)
+                                           .Where(w => w.Hardware.LastSeenDate > historyDateFilter && w.HasSerialNumbers)
                                            .SelectMany(c => c.SerialNumbers.Select(s =>
                                            {
                                                var esiRecord = new MsiDataRecord
@@ -109,7 +109,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                                            }));
 
                 // MsSCL is compared with true, so a null value counts the same as false.
-                var sclData = _computers.Where(w => w.Hardware.MsSCL == true && w.Hardware.LastSeenDate > dateMinus90)
+                var sclData = _computers.Where(w => w.Hardware.MsSCL == true && w.Hardware.LastSeenDate > historyDateFilter)
                     .Select(s =>
                     {
                         var esiRecord = new MsiDataRecord
@@ -161,7 +161,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                     $"Error saving ESI Data: {ex.Message}");
             }
         }
-        private void Report_LD_HardwareData(string baseFileName, List<Model.Computer> _computers, DateTime dateMinus90)
+        private void Report_LD_HardwareData(string baseFileName, List<Model.Computer> _computers, DateTime historyDateFilter)
         {
             try
             {
@@ -172,9 +172,9 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                 // A computer qualifies if it was seen in the period or logged on to Active
                 // Directory in it, but only if it has at least one successful scan.
                 var computerData = _computers.Where(w => w.HasSuccessfulScan &&
-                                                         (w.Hardware.LastSeenDate > dateMinus90 ||
+                                                         (w.Hardware.LastSeenDate > historyDateFilter ||
                                                           (w.ActiveDirectory.LastLogonDate != null &&
-                                                           w.ActiveDirectory.LastLogonDate > dateMinus90)))
+                                                           w.ActiveDirectory.LastLogonDate > historyDateFilter)))
                     .Select(c => new HardwareDataRecord
                     {
                         DeviceName = c.Name,
@@ -204,7 +204,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                 // VM rows are only taken from hosts with Hyper-V enabled that were seen in the
                 // period. Disabled VMs are skipped, and each VM inherits its host's LastSeenDate.
                 var vmData = _computers.Where(w => w.Hardware.HyperVEnabled == true && w.VirtualMachines.Any() &&
-                                                   w.Hardware.LastSeenDate > dateMinus90)
+                                                   w.Hardware.LastSeenDate > historyDateFilter)
                     .SelectMany(c => c.VirtualMachines.Where(w => w.Enabled)
                         .Select(v => new HardwareDataRecord
                         {

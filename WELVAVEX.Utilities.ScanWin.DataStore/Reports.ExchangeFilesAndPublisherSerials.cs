@@ -69,10 +69,10 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
         }
 
         /// <summary>
-        /// Lists, for computers seen since dateMinus90, their serial numbers and the software
+        /// Lists, for computers seen since historyDateFilter, their serial numbers and the software
         /// installs of every publisher that has serial numbers in the data store.
         /// </summary>
-        private void Report_PublisherSerialsAndSoftware(string baseFileName, List<Computer> _computers, DateTime dateMinus90)
+        private void Report_PublisherSerialsAndSoftware(string baseFileName, List<Computer> _computers, DateTime historyDateFilter)
         {
             try
             {
@@ -80,7 +80,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                 _logger.LogMessage(LogTo.Console, MessageLevel.Verbose, "WMI_Inventory", "Saving Report: " + saveDir);
 
                 var publishers = GetPublishersFromSerialNumbers().Where(w => !string.IsNullOrEmpty(w)).ToList();
-                var computers = _computers.Where(w => w.Hardware.LastSeenDate > dateMinus90);
+                var computers = _computers.Where(w => w.Hardware.LastSeenDate > historyDateFilter);
 
                 // Serial rows are dated by the last successful scan, software rows by their
                 // install date, each falling back to the next date the computer has.

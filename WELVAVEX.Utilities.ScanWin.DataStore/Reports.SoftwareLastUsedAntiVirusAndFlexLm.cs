@@ -14,7 +14,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
 {
     public partial class Reports : IReports
     {
-        private void Report_LD_SoftwareLastUsed(string baseFileName, List<Computer> _computers, DateTime dateMinus90)
+        private void Report_LD_SoftwareLastUsed(string baseFileName, List<Computer> _computers, DateTime historyDateFilter)
         {
             try
             {
@@ -26,16 +26,16 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                 }
 
                 // This is the oldest LastUsed across all computers (unknown dates aside), taken
-                // before the 90-day filter, so the period covers every usage date. It is stamped on
+                // before the last-seen filter, so the period covers every usage date. It is stamped on
                 // every record as PeriodStart.
                 var periodStart = _computers.Where(w => w.HasSoftwareLastUsed).SelectMany(s => s.SoftwareLastUsed).Min(o => o.LastUsed);
                 // PeriodEnd is the latest LastSuccessfulScan of any computer, including computers
-                // left out by the 90-day filter below.
+                // left out by the last-seen filter below.
                 var periodEnd = _computers.OrderByDescending(o => o.LastSuccessfulScan).FirstOrDefault()?.LastSuccessfulScan;
                 // This query is deferred. Any() runs it once and the foreach runs it again. Rows
                 // are ordered by computer name, then by publisher and product, and only files that
                 // still exist are kept.
-                var mdr = _computers.Where(w => w.Hardware.LastSeenDate > dateMinus90 && w.HasSoftwareLastUsed)
+                var mdr = _computers.Where(w => w.Hardware.LastSeenDate > historyDateFilter && w.HasSoftwareLastUsed)
                                     .OrderBy(o => o.Name)
                                     .SelectMany(c => c.SoftwareLastUsed.Where(w => w.FileExists).OrderBy(o => o.Publisher).ThenBy(o => o.Product), (c, s) =>
                                                                                                                      new MeteredDataRecord
@@ -72,7 +72,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
 
                 // Same computer and file filter as the metered data, built as its own deferred
                 // query, so both files list the same executables.
-                var exd = _computers.Where(w => w.Hardware.LastSeenDate > dateMinus90 && w.HasSoftwareLastUsed)
+                var exd = _computers.Where(w => w.Hardware.LastSeenDate > historyDateFilter && w.HasSoftwareLastUsed)
                                     .OrderBy(o => o.Name)
                                     .SelectMany(c => c.SoftwareLastUsed.Where(w => w.FileExists).OrderBy(o => o.Publisher).ThenBy(o => o.Product), (c, s) =>
                                            new ExeDataRecord

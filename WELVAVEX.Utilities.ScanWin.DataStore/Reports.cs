@@ -163,10 +163,10 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
         }
 
         /// <summary>
-        /// dateMinus90 is the last-seen cut-off passed in from SaveReports. Its real span comes
-        /// from ExportLastSeenDays and is not fixed at 90 days.
+        /// historyDateFilter is the last-seen cut-off passed in from SaveReports. Its span comes
+        /// from ExportLastSeenDays.
         /// </summary>
-        private void Report_Hardware(string baseFileName, List<Computer> _computers, DateTime dateMinus90)
+        private void Report_Hardware(string baseFileName, List<Computer> _computers, DateTime historyDateFilter)
         {
             try
             {
@@ -174,7 +174,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                 _logger.LogMessage(LogTo.Console, MessageLevel.Verbose, "WMI_Inventory", "Saving Report: " + saveDir);
 
                 var records = (from w in _computers
-                               where (w.Hardware.LastSeenDate > dateMinus90) || (w.ActiveDirectory.LastLogonDate != null && w.ActiveDirectory.LastLogonDate > dateMinus90)
+                               where (w.Hardware.LastSeenDate > historyDateFilter) || (w.ActiveDirectory.LastLogonDate != null && w.ActiveDirectory.LastLogonDate > historyDateFilter)
                                select new HardwareReportItem
                                {
                                    Discovery_Name = w.DiscoveryName,
