@@ -29,14 +29,13 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                     .Where(w => w.ExchangeInstance?.Edition != null && w.ExchangeInstance.ScanDate > historyDateFilter)
                     .Select(s =>
                     {
-                        var esiRecord = new MsiDataRecord
+                        return new MsiDataRecord
                         {
                             ComputerName = s.Name,
                             Publisher = "Microsoft",
                             Product = $"{s.ExchangeInstance.Product} {s.ExchangeInstance.Edition}",
                             Version = s.ExchangeInstance.Version,
                         };
-                        return esiRecord;
                     });
 
                 // SQL rows leave Version empty and put the licensing metric, derived from the
@@ -45,7 +44,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                     .Where(w => w.Hardware.LastSeenDate > historyDateFilter)
                     .SelectMany(c => c.SqlInstances.Select(s =>
                     {
-                        var esiRecord = new MsiDataRecord
+                        return new MsiDataRecord
                         {
                             ComputerName = c.Name,
                             Publisher = "Microsoft",
@@ -53,7 +52,6 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                             Version = string.Empty,
                             Metric = GetSqlMetricFromProductName(s.Edition)
                         };
-                        return esiRecord;
                     }));
 
                 var softwareData = _computers
@@ -62,14 +60,13 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                     {
                         // Publisher and Product are cut to 255 characters and Version to 180, so
                         // longer values are truncated rather than rejected by the writer.
-                        var esiRecord = new MsiDataRecord
+                        return new MsiDataRecord
                         {
                             ComputerName = c.Name,
                             Publisher = s.Publisher.WithMaxLength(255),
                             Product = s.Product.WithMaxLength(255),
                             Version = s.Version.WithMaxLength(180)
                         };
-                        return esiRecord;
                     }));
 
                 // Computers known only from Active Directory, or with no operating system text,
@@ -80,7 +77,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                                 w.Hardware.LastSeenDate > historyDateFilter)
                     .Select(s =>
                     {
-                        var esiRecord = new MsiDataRecord
+                        return new MsiDataRecord
                         {
                             ComputerName = s.Name,
                             Publisher = "Microsoft",
@@ -88,7 +85,6 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                             Version = s.Hardware.OsVersion,
                             Metric = GetOsMetricFromProductName(s.Hardware.OperatingSystem)
                         };
-                        return esiRecord;
                     });
 
                 // The ordering here is lost in the final sort of esiData, and only computers whose
@@ -97,7 +93,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                                            .Where(w => w.Hardware.LastSeenDate > historyDateFilter && w.HasSerialNumbers)
                                            .SelectMany(c => c.SerialNumbers.Select(s =>
                                            {
-                                               var esiRecord = new MsiDataRecord
+                                               return new MsiDataRecord
                                                {
                                                    ComputerName = c.Name,
                                                    Publisher = s.Publisher,
@@ -105,21 +101,19 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                                                    Version = s.Version,
                                                    Metric = s.Type,
                                                };
-                                               return esiRecord;
                                            }));
 
                 // MsSCL is compared with true, so a null value counts the same as false.
                 var sclData = _computers.Where(w => w.Hardware.MsSCL == true && w.Hardware.LastSeenDate > historyDateFilter)
                     .Select(s =>
                     {
-                        var esiRecord = new MsiDataRecord
+                        return new MsiDataRecord
                         {
                             ComputerName = s.Name,
                             Publisher = "Microsoft",
                             Product = "Shared Computer Licensing Enabled",
                             Version = string.Empty,
                         };
-                        return esiRecord;
                     });
                 // Distinct runs after the sort and compares MsiDataRecord with its own equality,
                 // so duplicate rows are dropped only if that type compares by value. The query is

@@ -31,8 +31,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
             // ExportLastSeenDays is turned into a cut-off in the past: with 90 days and a current
             // time of noon, the cut-off is noon 90 days ago. A negative setting would put the
             // cut-off in the future and filter out every dated record.
-            var negativeAmount = (_options.AppSetting_ExportLastSeenDays * -1);
-            var historyDateFilter = DateTime.Now.AddDays(negativeAmount);
+            var historyDateFilter = DateTime.Now.AddDays(_options.AppSetting_ExportLastSeenDays * -1);
 
             // With no computers there is nothing to report, so no files are created at all, not
             // even empty ones.
