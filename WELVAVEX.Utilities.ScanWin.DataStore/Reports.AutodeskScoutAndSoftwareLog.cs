@@ -20,48 +20,43 @@ public partial class Reports : IReports
 			//Autodesk Products
 			List<AutodeskScoutItem> allItems = new List<AutodeskScoutItem>();
 
-			IEnumerable<AutodeskScoutItem> items1 = _computers.OrderBy(o => o.Name).Select(c => new AutodeskScoutItem()
+			allItems.AddRange(_computers.OrderBy(o => o.Name).Select(c => new AutodeskScoutItem()
 		{
 			PC_Name = c.Name, Domain = c.Domain, Source = "Network Share Scan", Last_Count_Date = c.Hardware.LastSeenDate, Query_Date = c.LastSuccessfulScan.ToXmlDateTimeString(),
             SolidWorks_Install_Status = c.UsesSolidWorks && (c.InstalledOnboardSolidWorks || c.InstalledOnExternalPathSolidWorks) ? "Installed" : "Unknown"
-			});
-		allItems.AddRange(items1);
+			}));
 
 		//AutoCAD Products
-		IEnumerable<AutodeskScoutItem> items2 = _computers.OrderBy(o => o.Name).SelectMany(c => c.AutoCADProducts.OrderBy(o => o.Version).Select(o => new AutodeskScoutItem()
+		allItems.AddRange(_computers.OrderBy(o => o.Name).SelectMany(c => c.AutoCADProducts.OrderBy(o => o.Version).Select(o => new AutodeskScoutItem()
 		{
 			PC_Name = c.Name, Domain = c.Domain, Source = "Network Share Scan", Last_Count_Date = c.Hardware.LastSeenDate, Query_Date = c.LastSuccessfulScan.ToXmlDateTimeString(),
 			Autodesk_Products = o.DisplayName, Version = o.Version, Action_Date = o.UninstallDate, Serial_Number = o.ProductSerialNumber,
 			ADSKFLEX_License_File = o.ActiveLicense, Installation_Location = o.InstallationPath, Action = "Uninstall Date"
-		}));
-		allItems.AddRange(items2);
+		})));
 
-		IEnumerable<AutodeskScoutItem> items3 = _computers.Where(o => !historyDateFilter.SmallerThan(o.LastSuccessfulScan)).OrderBy(o => o.Name).SelectMany(c =>
+		allItems.AddRange(_computers.Where(o => !historyDateFilter.SmallerThan(o.LastSuccessfulScan)).OrderBy(o => o.Name).SelectMany(c =>
 		c.AutoCADProducts.OrderBy(o => o.Version).Select(o => new AutodeskScoutItem()
 		{
 			PC_Name = c.Name, Domain = c.Domain, Source = "Network Share Scan", Last_Count_Date = c.Hardware.LastSeenDate, Query_Date = c.LastSuccessfulScan.ToXmlDateTimeString(),
 			Autodesk_Products = o.DisplayName, Version = o.Version, Current_Query_Date = o.LastSeenOnComputer, Serial_Number = o.ProductSerialNumber,
 			ADSKFLEX_License_File = o.ActiveLicense, Installation_Location = o.InstallationPath, Action = "Not Seen"
-		}));
-		allItems.AddRange(items3);
+		})));
 
-		IEnumerable<AutodeskScoutItem> items4 = _computers.Where(o => historyDateFilter.SmallerThan(o.LastSuccessfulScan)).OrderBy(o => o.Name).SelectMany(c =>
+		allItems.AddRange(_computers.Where(o => historyDateFilter.SmallerThan(o.LastSuccessfulScan)).OrderBy(o => o.Name).SelectMany(c =>
 		c.AutoCADProducts.OrderBy(o => o.Version).Select(o => new AutodeskScoutItem()
 		{
 			PC_Name = c.Name, Domain = c.Domain, Source = "Network Share Scan", Last_Count_Date = c.Hardware.LastSeenDate, Query_Date = c.LastSuccessfulScan.ToXmlDateTimeString(),
 			Autodesk_Products = o.DisplayName, Version = o.Version, Current_Query_Date = o.LastSeenOnComputer, Serial_Number = o.ProductSerialNumber,
 			ADSKFLEX_License_File = o.ActiveLicense, Installation_Location = o.InstallationPath, Action = "Not Seen Within 90 Days"
-		}));
-		allItems.AddRange(items4);
+		})));
 
-		IEnumerable<AutodeskScoutItem> items5 = _computers.Where(o => !historyDateFilter.SmallerThan(o.LastSuccessfulScan)).OrderBy(o => o.Name).SelectMany(c =>
+		allItems.AddRange(_computers.Where(o => !historyDateFilter.SmallerThan(o.LastSuccessfulScan)).OrderBy(o => o.Name).SelectMany(c =>
 		c.AutoCADProducts.OrderBy(o => o.Version).Where(o => o.ActiveLicense != null && o.ActiveLicense.Contains("adlm")).Select(o => new AutodeskScoutItem()
 		{
 			PC_Name = c.Name, Domain = c.Domain, Source = "Network Share Scan", Last_Count_Date = c.Hardware.LastSeenDate, Query_Date = c.LastSuccessfulScan.ToXmlDateTimeString(),
 			Autodesk_Products = o.DisplayName, Version = o.Version, Current_Query_Date = o.LastSeenOnComputer, Serial_Number = o.ProductSerialNumber,
 			ADSKFLEX_License_File = o.ActiveLicense, Installation_Location = o.InstallationPath, Action = "ADLM (Interim License Server)"
-		}));
-		allItems.AddRange(items5);
+		})));
 
 		foreach (var subscription in _computers.Where(o => o.OnlyADSubscriptionData == false && o.Software.ContainsKey(ComputerComparer.Key.AutodeskSubscriptionData)).OrderBy(o => o.Name).SelectMany(c => c.Software[ComputerComparer.Key.AutodeskSubscriptionData].AdlmData.Select(a => new
 		{
@@ -92,23 +87,21 @@ public partial class Reports : IReports
 			}
 		}
 
-		IEnumerable<AutodeskScoutItem> items6 = _computers.Where(o => o.Software.ContainsKey(ComputerComparer.Key.AutodeskNetLicense)).OrderBy(o => o.Name).SelectMany(c => c.Software[ComputerComparer.Key.AutodeskNetLicense].AdlmData.Select(
+		allItems.AddRange(_computers.Where(o => o.Software.ContainsKey(ComputerComparer.Key.AutodeskNetLicense)).OrderBy(o => o.Name).SelectMany(c => c.Software[ComputerComparer.Key.AutodeskNetLicense].AdlmData.Select(
 		o => new AutodeskScoutItem()
 		{
 			PC_Name = c.Name, Domain = c.Domain, Source = "Paid Seat Data", Query_Date = c.LastSuccessfulScan.ToXmlDateTimeString(), ADSKFLEX_License_File = o.Product
-		}));
-		allItems.AddRange(items6);
+		})));
 
 		foreach (var server in _computers.Where(o => o.HostServerNetworkLicense != null && o.Software.ContainsKey(ComputerComparer.Key.AutodeskNetLicense)).OrderBy(o => o.Name).SelectMany(c => c.Software[ComputerComparer.Key.AutodeskNetLicense].AdlmData.Select(a => new
 		{
 			c.Name, c.Domain, LastSuccessfulScan = c.LastSuccessfulScan.ToXmlDateTimeString(), a.Product, a.Version
 		})).Distinct().Where(w => !string.IsNullOrEmpty(w.Product)))
 		{
-			AutodeskScoutItem serverItem = new AutodeskScoutItem()
+			allItems.Add(new AutodeskScoutItem()
 			{
 				PC_Name = server.Name, Domain = server.Domain, Source = "Network License Server", Query_Date = server.LastSuccessfulScan, ADSKFLEX_License_File = server.Product
-			};
-			allItems.Add(serverItem);
+			});
 		}
 
 		IEnumerable<AutodeskScoutItem> ns =
@@ -141,13 +134,12 @@ public partial class Reports : IReports
 			c.Name, c.Domain, LastSuccessfulScan = c.LastSuccessfulScan.ToXmlDateTimeString(), a.DecodedContentType, a.Serial, a.Product, a.Version, a.Description
 		})).Where(w => w.DecodedContentType == "SubscriptionInfo"))
 		{
-		AutodeskScoutItem activationItem = new AutodeskScoutItem()
+		allItems.Add(new AutodeskScoutItem()
 		{
 		PC_Name = activation.Name, Domain = activation.Domain, Source = "ADLM Data", Query_Date = activation.LastSuccessfulScan, ADLM_Data = activation.Serial, Serial_Number = activation.Serial, Autodesk_Products = activation.Product, Version = activation.Version,
 		Action_Date = activation.Description, 
         Action = "Activation Request"
-		};
-		allItems.Add(activationItem);
+		});
 		}
 
 		foreach (var used in _computers.Where(o => o.AutoCADProducts.Any()).OrderBy(o => o.Name).SelectMany(c => c.AutoCADProducts.Select(o => new
@@ -155,22 +147,20 @@ public partial class Reports : IReports
 			c.Name, c.Domain, LastSuccessfulScan = c.LastSuccessfulScan.ToXmlDateTimeString(), Product = o.DisplayName, o.LastUsed, o.FileExists, o.FullPath, o.Version
 		})))
 		{
-		AutodeskScoutItem lastUsed = new AutodeskScoutItem()
+		allItems.Add(new AutodeskScoutItem()
 		{
 		PC_Name = used.Name, Domain = used.Domain, Source = "Last Used", Query_Date = used.LastSuccessfulScan, Autodesk_Products = used.Product, Version = used.Version,
 		Action_Date = used.LastUsed.ToXmlDateTimeString(), Action = "Last Used", Scan_Successful = used.FileExists, Installation_Location = used.FullPath
-		};
-		allItems.Add(lastUsed);
+		});
 		}
 
 		DateTime? lastAdUpdate = _computers.Where(c => c.IsActiveDirectoryObject).Max(c => c.ActiveDirectory.QueryDate);
 		if (lastAdUpdate.HasValue)
 		{
-		AutodeskScoutItem item = new AutodeskScoutItem()
+		allItems.Add(new AutodeskScoutItem()
 		{
 		Source = "Active Directory", Query_Date = lastAdUpdate.ToXmlDateTimeString()
-		};
-		allItems.Add(item);
+		});
 		}
 
 		foreach (Computer c in _computers.Where(c => c.IsActiveDirectoryObject))
