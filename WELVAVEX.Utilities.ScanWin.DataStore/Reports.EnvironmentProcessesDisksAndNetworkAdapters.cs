@@ -132,8 +132,8 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store {
 						ComputerName = c.Name,
 						Device = s.Device,
 						Serial = s.Serial,
-						TotalSizeInMBytes = (s.Size > 0) ? (UInt64)(s.Size / 1024 / 1024) : 0,
-						FreeSpaceInMBytes = (s.Free > 0) ? (UInt64)(s.Free / 1024 / 1024) : 0,
+						TotalSizeInMBytes = (s.Size > 0) ? s.Size / 1024 / 1024 : 0,
+						FreeSpaceInMBytes = (s.Free > 0) ? s.Free / 1024 / 1024 : 0,
 						LastSeenDate = c.Hardware.LastSeenDate,
 						LastSuccessfulScanDate = c.LastSuccessfulScan,
 						HasRecentSuccessfulScan = c.HasRecentSuccessfulScan
