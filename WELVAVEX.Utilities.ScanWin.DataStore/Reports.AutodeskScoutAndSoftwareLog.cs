@@ -228,23 +228,23 @@ public partial class Reports : IReports
 			_logger.LogMessage(LogTo.Both, MessageLevel.Info, "WMI_Inventory",
 				$"Saving Report: {softwareLog}");
 
-			var adlm = _computers.OrderBy(o => o.Name).SelectMany(c => c.SoftwareLogs.OrderByDescending(o => o.Date).ThenBy(o => o.Publisher).ThenBy(o => o.Product)
+			var softwareLogRows = _computers.OrderBy(o => o.Name).SelectMany(c => c.SoftwareLogs.OrderByDescending(o => o.Date).ThenBy(o => o.Publisher).ThenBy(o => o.Product)
 				.Select(s => new
 				{
 					c.Name, s.Date, s.Action, s.Publisher, s.Product, s.Version, s.User, c.Hardware.LastSeenDate, c.LastSuccessfulScan,
 					c.HasRecentSuccessfulScan
 				}));
-			if (adlm.Any())
+			if (softwareLogRows.Any())
 			{
-				if (adlm.Count() >= 1048574)
+				if (softwareLogRows.Count() >= 1048574)
 				{
 					softwareLog = Path.ChangeExtension(softwareLog, ".csv");
-					FileHelpers.ExportAsCSV(softwareLog, adlm);
+					FileHelpers.ExportAsCSV(softwareLog, softwareLogRows);
 				}
 				else
 				{
 					WELVAVEX.Common.Utilities.Helpers.ExcelHelper.ExcelHelper xls = new ExcelHelper(softwareLog, "ScanWin", "Software Log Report", "Software Installs and Uninstalls");
-					xls.CreateSheet("Software Log", "Software Installs and Uninstalls", adlm.ToList());
+					xls.CreateSheet("Software Log", "Software Installs and Uninstalls", softwareLogRows.ToList());
 					xls.Save();
 				}
 
