@@ -22,11 +22,11 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                 _logger.LogMessage(LogTo.All, MessageLevel.Information, "WMI_Inventory", "Saving Report: " + reportPath);
 
                 // Parse the data into client and server lists.
-                var cptrs = _computers.Where(w => w.HasSiemensClientLicenseBorrowing()).OrderBy(o => o.Name);
-                var cptrs2 = _computers.Where(w => w.HasSiemensServerLicenseBorrowing()).OrderBy(o => o.Name);
+                var clientBorrowingComputers = _computers.Where(w => w.HasSiemensClientLicenseBorrowing()).OrderBy(o => o.Name);
+                var serverBorrowingComputers = _computers.Where(w => w.HasSiemensServerLicenseBorrowing()).OrderBy(o => o.Name);
 
-                var clientBorrowed = cptrs.SelectMany(c => c.RegistryKeys.Where(w => w.Name.Equals("License Borrow")).Select(s => new {c.Name, borrowed = s.Value}));
-                var serverBorrowed = cptrs2.SelectMany(c => c.Files.Where(w => w.Description.Equals("Get LMUTIL")).SelectMany(f => f.DecodedContents.Where(w => w.DecodedContentType.Equals("FlexLMUTIL")).Select(s => new {c.Name, s.Version, s.Product })));
+                var clientBorrowed = clientBorrowingComputers.SelectMany(c => c.RegistryKeys.Where(w => w.Name.Equals("License Borrow")).Select(s => new {c.Name, borrowed = s.Value}));
+                var serverBorrowed = serverBorrowingComputers.SelectMany(c => c.Files.Where(w => w.Description.Equals("Get LMUTIL")).SelectMany(f => f.DecodedContents.Where(w => w.DecodedContentType.Equals("FlexLMUTIL")).Select(s => new {c.Name, s.Version, s.Product })));
                 // Mentions are taken from every computer with files, not only those flagged for
                 // borrowing. "T" in the ISO-style timestamp is replaced so the date reads
                 // "2020-01-02 10:00".

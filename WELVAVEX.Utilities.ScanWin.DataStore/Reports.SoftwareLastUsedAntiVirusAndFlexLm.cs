@@ -124,7 +124,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
             {
                 var report = baseFileName + "-Report-AntiVirusProducts.xlsx";
                 _logger.LogMessage(LogTo.Everything, MessageLevel.Debug, "WMI_Inventory", $"Saving Report: {report}");
-                var query1 = _computers.OrderBy(o => o.Name).
+                var productRows = _computers.OrderBy(o => o.Name).
                                         SelectMany(
                                              c => c.AntiVirusProducts.OrderByDescending(o => o.Name),
                                              (c, s) => new
@@ -140,7 +140,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                 // Only computers with a successful scan are padded, so unscanned machines are
                 // absent rather than shown as unprotected. Servers still appear when they report a
                 // product.
-                var query2 = _computers.Where(w => (w.HasSuccessfulScan && !w.HasAntiVirusProducts) &&
+                var placeholderRows = _computers.Where(w => (w.HasSuccessfulScan && !w.HasAntiVirusProducts) &&
                                                    !w.IsServer)
                                        .Select(c => new
                                        {
@@ -156,7 +156,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                 // The combined rows are sorted again, so blank placeholder rows fall in name order
                 // beside the others. The sequence is still deferred, and Any, Count and ToList
                 // each run it again.
-                var data = query1.Concat(query2).AsEnumerable().OrderBy(o => o.Computer_Name).ThenBy(o => o.Product);
+                var data = productRows.Concat(placeholderRows).AsEnumerable().OrderBy(o => o.Computer_Name).ThenBy(o => o.Product);
 
                 if (data.Any())
                 {
