@@ -290,9 +290,9 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
 
 				#endregion Composite IDs Tab
 
-				#region Teacmcenter Consumer Violations Tab
+				#region Teamcenter Consumer Violations Tab
 
-				var teacmcenterConsumerViolations = _computers
+				var teamcenterConsumerViolations = _computers
 					.Where(w => w.HasFiles)
 					.SelectMany(c => c.Files
 						.Where(w => w.DecodedContents.Any())
@@ -306,7 +306,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
 								Product = d.Product
 							})));
 
-				#endregion Teacmcenter Consumer Violations Tab
+				#endregion Teamcenter Consumer Violations Tab
 
 				#region KK Files Tab
 
@@ -350,7 +350,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
 				report.CreateSheet("Software Last Used", "Software Last Used", windowsSmartLastUsed.ToList());
 				report.CreateSheet("Uninstalls", "Uninstalls", siemensUninstalls.ToList());
 				report.CreateSheet("Composite IDs", "Composite IDs", clientID.ToList());
-				report.CreateSheet("TC Consumer Violations", "Teacmcenter Consumer Violations", teacmcenterConsumerViolations.ToList());
+				report.CreateSheet("TC Consumer Violations", "Teacmcenter Consumer Violations", teamcenterConsumerViolations.ToList());
 				report.CreateSheet("KK Files", "KK Files", clientENVInventory.ToList());
 				// Every query above is deferred LINQ, so each sheet's ToList here is where its
 				// filtering and ordering actually run; an exception in any of them lands in the
