@@ -8,13 +8,13 @@ using WELVAVEX.Common.Xml.Writers;
 using WELVAVEX.Common.Logger.Enums;
 using WELVAVEX.Common.Logger;
 using WELVAVEX.Utilities.ScanWin.Common;
-using DriverPack = WELVAVEX.Utilities.ScanWin.Common.Model;
+using Model = WELVAVEX.Utilities.ScanWin.Common.Model;
 
 namespace WELVAVEX.Utilities.ScanWin.Data_Store
 {
     public partial class Reports : IReports
     {
-        private void Report_LD_EsiData(string baseFileName, List<DriverPack.Computer> _computers, DateTime dateMinus90)
+        private void Report_LD_EsiData(string baseFileName, List<Model.Computer> _computers, DateTime historyDateFilter)
         {
             try
             {
@@ -26,26 +26,25 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                 // the other sections. A computer with no ExchangeInstance or no Edition is skipped
                 // through the null-conditional check.
                 var exchangeData = _computers
-                    .Where(w => w.ExchangeInstance?.Edition != null && w.ExchangeInstance.ScanDate > dateMinus90)
+                    .Where(w => w.ExchangeInstance?.Edition != null && w.ExchangeInstance.ScanDate > historyDateFilter)
                     .Select(s =>
                     {
-                        var esiRecord = new MsiDataRecord
+                        return new MsiDataRecord
                         {
                             ComputerName = s.Name,
                             Publisher = "Microsoft",
                             Product = $"{s.ExchangeInstance.Product} {s.ExchangeInstance.Edition}",
                             Version = s.ExchangeInstance.Version,
                         };
-                        return esiRecord;
                     });
 
                 // SQL rows leave Version empty and put the licensing metric, derived from the
                 // edition text, in Metric instead.
                 var sqlData = _computers
-                    .Where(w => w.Hardware.LastSeenDate > dateMinus90)
+                    .Where(w => w.Hardware.LastSeenDate > historyDateFilter)
                     .SelectMany(c => c.SqlInstances.Select(s =>
                     {
-                        var esiRecord = new MsiDataRecord
+                        return new MsiDataRecord
                         {
                             ComputerName = c.Name,
                             Publisher = "Microsoft",
@@ -53,23 +52,21 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                             Version = string.Empty,
                             Metric = GetSqlMetricFromProductName(s.Edition)
                         };
-                        return esiRecord;
                     }));
 
                 var softwareData = _computers
-                    .Where(w => w.Hardware.LastSeenDate > dateMinus90)
+                    .Where(w => w.Hardware.LastSeenDate > historyDateFilter)
                     .SelectMany(c => c.SoftwareInstalls.Select(s =>
                     {
                         // Publisher and Product are cut to 255 characters and Version to 180, so
                         // longer values are truncated rather than rejected by the writer.
-                        var esiRecord = new MsiDataRecord
+                        return new MsiDataRecord
                         {
                             ComputerName = c.Name,
                             Publisher = s.Publisher.WithMaxLength(255),
                             Product = s.Product.WithMaxLength(255),
                             Version = s.Version.WithMaxLength(180)
                         };
-                        return esiRecord;
                     }));
 
                 // Computers known only from Active Directory, or with no operating system text,
@@ -77,10 +74,10 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                 // Windows Server 2019 Standard" becomes "Windows Server 2019 Standard".
                 var oSData = _computers
                     .Where(w => !string.IsNullOrEmpty(w.Hardware.OperatingSystem) && !w.IsActiveDirectoryOnly &&
-                                w.Hardware.LastSeenDate > dateMinus90)
+                                w.Hardware.LastSeenDate > historyDateFilter)
                     .Select(s =>
                     {
-                        var esiRecord = new MsiDataRecord
+                        return new MsiDataRecord
                         {
                             ComputerName = s.Name,
                             Publisher = "Microsoft",
@@ -88,16 +85,15 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                             Version = s.Hardware.OsVersion,
                             Metric = GetOsMetricFromProductName(s.Hardware.OperatingSystem)
                         };
-                        return esiRecord;
                     });
 
                 // The ordering here is lost in the final sort of esiData, and only computers whose
                 // HasSerialNumbers is set contribute rows.
                 var serialData = _computers.OrderBy(o => o.Name)
-                                           .Where(w => w.Hardware.LastSeenDate > dateMinus90 && w.HasSerialNumbers)
+                                           .Where(w => w.Hardware.LastSeenDate > historyDateFilter && w.HasSerialNumbers)
                                            .SelectMany(c => c.SerialNumbers.Select(s =>
                                            {
-                                               var esiRecord = new MsiDataRecord
+                                               return new MsiDataRecord
                                                {
                                                    ComputerName = c.Name,
                                                    Publisher = s.Publisher,
@@ -105,21 +101,19 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                                                    Version = s.Version,
                                                    Metric = s.Type,
                                                };
-                                               return esiRecord;
                                            }));
 
                 // MsSCL is compared with true, so a null value counts the same as false.
-                var sclData = _computers.Where(w => w.Hardware.MsSCL == true && w.Hardware.LastSeenDate > dateMinus90)
+                var sclData = _computers.Where(w => w.Hardware.MsSCL == true && w.Hardware.LastSeenDate > historyDateFilter)
                     .Select(s =>
                     {
-                        var esiRecord = new MsiDataRecord
+                        return new MsiDataRecord
                         {
                             ComputerName = s.Name,
                             Publisher = "Microsoft",
                             Product = "Shared Computer Licensing Enabled",
                             Version = string.Empty,
                         };
-                        return esiRecord;
                     });
                 // Distinct runs after the sort and compares MsiDataRecord with its own equality,
                 // so duplicate rows are dropped only if that type compares by value. The query is
@@ -161,7 +155,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                     $"Error saving ESI Data: {ex.Message}");
             }
         }
-        private void Report_LD_HardwareData(string baseFileName, List<DriverPack.Computer> _computers, DateTime dateMinus90)
+        private void Report_LD_HardwareData(string baseFileName, List<Model.Computer> _computers, DateTime historyDateFilter)
         {
             try
             {
@@ -172,9 +166,9 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                 // A computer qualifies if it was seen in the period or logged on to Active
                 // Directory in it, but only if it has at least one successful scan.
                 var computerData = _computers.Where(w => w.HasSuccessfulScan &&
-                                                         (w.Hardware.LastSeenDate > dateMinus90 ||
+                                                         (w.Hardware.LastSeenDate > historyDateFilter ||
                                                           (w.ActiveDirectory.LastLogonDate != null &&
-                                                           w.ActiveDirectory.LastLogonDate > dateMinus90)))
+                                                           w.ActiveDirectory.LastLogonDate > historyDateFilter)))
                     .Select(c => new HardwareDataRecord
                     {
                         DeviceName = c.Name,
@@ -204,7 +198,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
                 // VM rows are only taken from hosts with Hyper-V enabled that were seen in the
                 // period. Disabled VMs are skipped, and each VM inherits its host's LastSeenDate.
                 var vmData = _computers.Where(w => w.Hardware.HyperVEnabled == true && w.VirtualMachines.Any() &&
-                                                   w.Hardware.LastSeenDate > dateMinus90)
+                                                   w.Hardware.LastSeenDate > historyDateFilter)
                     .SelectMany(c => c.VirtualMachines.Where(w => w.Enabled)
                         .Select(v => new HardwareDataRecord
                         {
@@ -259,7 +253,7 @@ namespace WELVAVEX.Utilities.ScanWin.Data_Store
 
         }
 
-        private void Report_ScanStatus(string baseFileName, List<DriverPack.Computer> _computers)
+        private void Report_ScanStatus(string baseFileName, List<Model.Computer> _computers)
         {
             try
             {
