@@ -89,7 +89,7 @@ namespace ScanWin.Tests
             Assert.Equal(new[] { "Pub", "Prd", "Ver" }, AttributeNames(root.Descendants("ARP").ElementAt(1)));
             Assert.Equal("Pub|P1|1.0", string.Join("|", first.Publisher, first.Product, first.Version));
             Assert.Equal("4", (string)root.Descendants("ARP").ElementAt(2).Attribute("Qty"));
-            // Reports.2 drops duplicate rows through Distinct.
+            // The ESI data report (Reports.EsiHardwareDataAndScanStatus.cs) drops duplicate rows through Distinct.
             Assert.Single(new[] { new MsiDataRecord { ComputerName = "PC1", Product = "P1" }, new MsiDataRecord { ComputerName = "PC1", Product = "P1" } }.Distinct());
         }
 
